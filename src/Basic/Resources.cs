@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 
-using JResources = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.JResources;
 using JLog = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.JLog;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic

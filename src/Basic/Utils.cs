@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
-using Zentevik.EvvaVex.Public.Viewing.DirectX;
 using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
 

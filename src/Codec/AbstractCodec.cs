@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using Zentevik.EvvaVex.Private.Interfaces.Viewing.Display;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
+using Log = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 {

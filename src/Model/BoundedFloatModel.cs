@@ -94,10 +94,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 		/// Lower is set first and still throws if it lands above the old Upper.
 		/// </summary>
 		public virtual void SetBounds(float newLower, float newUpper) {
-			State = Interfaces.NotifierState.Disabled;
+			State = Basic.Interfaces.NotifierState.Disabled;
 			Lower = newLower;
 			Upper = newUpper;
-			State = Interfaces.NotifierState.Enabled;
+			State = Basic.Interfaces.NotifierState.Enabled;
 		}
 	}
 }

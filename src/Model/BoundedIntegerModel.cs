@@ -117,10 +117,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 		/// is above the current Upper.
 		/// </summary>
 		public virtual void SetBounds(int newLower, int newUpper) {
-			State = Interfaces.NotifierState.Disabled;
+			State = Basic.Interfaces.NotifierState.Disabled;
 			Lower = newLower;
 			Upper = newUpper;
-			State = Interfaces.NotifierState.Enabled;
+			State = Basic.Interfaces.NotifierState.Enabled;
 		}
 	}
 }

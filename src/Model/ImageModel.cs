@@ -11,6 +11,7 @@ using IGrid = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces.IGrid;
 using Platform = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;
 using Drawing = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw;
 using Geom = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
+using Constants = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
@@ -21,7 +22,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 	/// Wraps a pixmap and adds identity, plane geometry, access counting and deferred disposal.
 	/// </summary>
 	public class ImageModel : AbstractModel, IImageModel {
-		protected internal Interfaces.IPixMap pixmap;
+		protected internal Basic.Interfaces.IPixMap pixmap;
 		protected internal Constants.ImageType imageType;
 		protected string uid;
 		protected bool delayedDispose;
@@ -81,7 +82,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 					if (imageType == Constants.ImageType.Undefined) {
 						// PixMap must be read first, since with no pixmap it installs a
 						// placeholder and sets imageType itself.
-						Interfaces.IPixMap pixMap = PixMap; // got to get pixmap first!
+						Basic.Interfaces.IPixMap pixMap = PixMap; // got to get pixmap first!
 						int nrOfSamples = pixMap.NrOfSamples;
 						int bits = pixMap.BitsAllocated;
 						// Three samples of 32 bits map to packed int RGB; of 8 bits, to byte RGB
@@ -92,7 +93,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 							} else if (bits == 8) {
 								Constants.SampleMode sampleMode = pixMap.SampleMode;
 								imageType = (sampleMode == Constants.SampleMode.BandInterleaved ?
-									Constants.ImageType.ByteRGBBI : Constants.ImageType.ByteRGB);
+									Constants.ImageType.Byte3RGBBi : Constants.ImageType.Byte3RGBPi);
 							} else {
 								throw new System.NotImplementedException("No imageType for PixMap");
 							}
@@ -124,7 +125,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 		/// When no pixmap is set this logs an error and installs a small 5x10 gray placeholder, so
 		/// callers always get a pixmap.
 		/// </summary>
-		protected virtual Interfaces.IPixMap PixMap {
+		protected virtual Basic.Interfaces.IPixMap PixMap {
 			get {
 				lock (this) {
 					if (pixmap == null) {
@@ -191,10 +192,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 
 		public virtual System.Drawing.Size Size {
 			get {
-				return ((Interfaces.IGrid)PixMap).Size;
+				return ((Basic.Interfaces.IGrid)PixMap).Size;
 			}
 			set {
-				((Interfaces.IGrid)PixMap).Size = value;
+				((Basic.Interfaces.IGrid)PixMap).Size = value;
 			}
 		}
 
@@ -231,25 +232,25 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 
 		public virtual float CellWidth {
 			get {
-				return ((Interfaces.IGrid)PixMap).CellWidth;
+				return ((Basic.Interfaces.IGrid)PixMap).CellWidth;
 			}
 			set {
-				((Interfaces.IGrid)PixMap).CellWidth = value;
+				((Basic.Interfaces.IGrid)PixMap).CellWidth = value;
 			}
 		}
 
 		public virtual float CellHeight {
 			get {
-				return ((Interfaces.IGrid)PixMap).CellHeight;
+				return ((Basic.Interfaces.IGrid)PixMap).CellHeight;
 			}
 		}
 
 		public virtual float CellSizeRatio {
 			get {
-				return ((Interfaces.IGrid)PixMap).CellSizeRatio;
+				return ((Basic.Interfaces.IGrid)PixMap).CellSizeRatio;
 			}
 			set {
-				((Interfaces.IGrid)PixMap).CellSizeRatio = value;
+				((Basic.Interfaces.IGrid)PixMap).CellSizeRatio = value;
 			}
 		}
 
@@ -277,7 +278,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 			}
 		}
 
-		public virtual Interfaces.IImagePlane ImagePlane {
+		public virtual Basic.Interfaces.IImagePlane ImagePlane {
 			get;
 			set;
 		}
@@ -289,13 +290,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 			imageType = Constants.ImageType.Undefined;
 		}
 
-		public ImageModel(Interfaces.IPixMap aPixMap,Constants.ImageType anImageType) {
+		public ImageModel(Basic.Interfaces.IPixMap aPixMap,Constants.ImageType anImageType) {
 			Init(aPixMap,anImageType);
 		}
 
 		#region Methods
 
-		public virtual void Init(Interfaces.IPixMap aPixMap, Constants.ImageType anImageType) {
+		public virtual void Init(Basic.Interfaces.IPixMap aPixMap, Constants.ImageType anImageType) {
 			pixmap = aPixMap;
 			imageType = anImageType;
 		}
@@ -410,7 +411,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 		public override object DeepClone() {
 			ImageModel m = (base.DeepClone() as ImageModel);
 			if (pixmap != null) {
-				m.pixmap = (pixmap as Pixmap.PixMap).DeepClone() as Interfaces.IPixMap;
+				m.pixmap = (pixmap as Pixmap.PixMap).DeepClone() as Basic.Interfaces.IPixMap;
 				// The clone gets its own pixmap, so a pending dispose on this model must not carry
 				// over.
 				m.delayedDispose = false;

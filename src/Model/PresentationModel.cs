@@ -6,11 +6,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
+    using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
     using Pm = Zentevik.EvvaVex.Private.Interfaces.Viewing.Display;
     using Model.Interfaces;
     using Zentevik.EvvaVex.Private.Viewing.Display.Model.Scene;
     using Zentevik.EvvaVex.Private.Interfaces.Viewing.Display;
-    using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utilities;
 
     ///<summary>Model for management of a image.</summary>
     public class PresentationModel :
@@ -433,7 +433,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
         private void AspectChanged(object sender, object arg)
         {
             // Stays null for an unknown sender, and then nothing is forwarded.
-            AspectArgs reason = null;
+            AspectArgs reason = AspectArgs.Empty;
 
             if (sender is ITransformationModel)
             {
@@ -469,7 +469,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
                 reason = new AspectArgs(32);
             }
 
-            if (reason != null)
+            if (!reason.IsEmpty)
             {
                 NotifyChange(reason);
             }

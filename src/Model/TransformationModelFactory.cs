@@ -2,6 +2,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
 {
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
+    using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
     using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
     
 

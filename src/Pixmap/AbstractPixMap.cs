@@ -148,7 +148,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
         {
             get
             {
-                if ( SampleMode.PixelPacked == sampleMode )
+                if ( SampleMode.Packed == sampleMode )
                 {
                     // Packed samples share one word: 24 bits stored over 3 samples gives 8 bits
                     // per sample.

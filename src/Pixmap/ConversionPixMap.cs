@@ -44,7 +44,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 				{
 					ConvertToBandInterleaved();
 				}
-				else if ( SampleMode == SampleMode.PixelPacked )
+				else if ( SampleMode == SampleMode.Packed )
 				{
 					ConvertToPacked();
 				}
@@ -79,7 +79,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 					byte [] pixels = (byte [])ArrayFactory.Clone ( source.Pixels );
 					Pixels = pixels;
 				}
-				else if ( source.SampleMode == SampleMode.PixelPacked )
+				else if ( source.SampleMode == SampleMode.Packed )
 				{
 					byte [] pixels = PixelUtils.ConvertPackedToPixelInterleaved ( (uint [])source.Pixels );
 					Pixels = pixels;
@@ -107,7 +107,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 					byte [] pixels = PixelUtils.ConvertPixelToBandInterleaved ( (byte [])source.Pixels );
 					Pixels = pixels;
 				}
-				else if ( source.SampleMode == SampleMode.PixelPacked )
+				else if ( source.SampleMode == SampleMode.Packed )
 				{
 					throw new NotImplementedException ();
 				}
@@ -136,7 +136,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 					uint [] pixels = PixelUtils.ConvertPixelInterleavedToPacked ( (byte [])source.Pixels );
 					Pixels = pixels;
 				}
-				else if ( source.SampleMode == SampleMode.PixelPacked )
+				else if ( source.SampleMode == SampleMode.Packed )
 				{
 					uint [] pixels = (uint [])ArrayFactory.Clone ( source.Pixels );
 					Pixels = pixels;

@@ -7,6 +7,7 @@ using Zentevik.EvvaVex.Private.Interfaces.Viewing.Display;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pattern;
+using Log = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 
 #endregion
 

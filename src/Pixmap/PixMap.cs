@@ -80,7 +80,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
                     throw new InvalidOperationException(Utils.Id(this) + ":Allocating already allocated pixmap.");
                 }
 
-                int nrOfSampleChannels = SampleMode.PixelPacked == SampleMode ? 1 : NrOfSamples;
+                int nrOfSampleChannels = SampleMode.Packed == SampleMode ? 1 : NrOfSamples;
                 if (8 == BitsAllocated)
                 {
                     int count = nrOfSampleChannels * Size.Width * Size.Height;
@@ -291,7 +291,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 				}
 				else
 				{
-					if ( SampleMode.PixelPacked == SampleMode
+					if ( SampleMode.Packed == SampleMode
 						&& pixelType == typeof ( uint [] ) )
 					{
 						((uint [])pixelArray)[pixelOffset] = pixelValue.Value;
@@ -356,7 +356,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap
 				}
 				else
 				{
-					if ( SampleMode.PixelPacked == SampleMode
+					if ( SampleMode.Packed == SampleMode
 						&& pixelType == typeof ( uint [] ) )
 					{
 						// The top byte of the packed word is masked off, so only the 24 colour

@@ -65,7 +65,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
 
             uint[] pixels = (uint[])ArrayFactory.Create(typeof(uint), n);
             CopyFromBitmap(pixels, bitmap);
-            return new Pixmap.PixMap(bitmap.Width, bitmap.Height, 24, 32, 3,
+            return new PixMap(bitmap.Width, bitmap.Height, 24, 32, 3,
                                               SampleMode.Packed,
                                               Resolution.PixelsToMillimeters(1, bitmap.HorizontalResolution),
                                               bitmap.VerticalResolution / bitmap.HorizontalResolution, pixels);

@@ -17,6 +17,7 @@ using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Drawing.Size;
 using GraphicsPath = System.Drawing.Drawing2D.GraphicsPath;
+using InterpolationMode = System.Drawing.Drawing2D.InterpolationMode;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
 {
@@ -891,7 +892,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
                 {
                     DrawBezier(ev, gfx, matrix);
                 }
-                else if (gfx.Coords.Length > 1 || gfx.ControlMarker == ControlMarker.None)
+                else if (gfx.Coords.Length > 1 || gfx.ControlMarker == Marker.None)
                 {
                     DrawGfx(ev, gfx, matrix);
                 }
@@ -919,7 +920,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
             }
 
             // Draw markers...
-            if (gfx.ControlMarker != ControlMarker.None)
+            if (gfx.ControlMarker != Marker.None)
             {
                 DrawMarkers(ev, gfx, matrix);
             }

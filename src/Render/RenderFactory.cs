@@ -225,7 +225,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render {
 
             for (int c = 0; c < contexts.Length; c++) {
                 IList<Plugin> plugins;
-                if (Registrations.TryGetValue(contexts[c], out plugins) && !plugins.IsNullOrEmpty()) {
+                if (Registrations.TryGetValue(contexts[c], out plugins) && !Utils.IsNullOrEmpty(plugins)) {
                     foreach (var plugin in plugins) {
                         if (Notifier.LogCallbacks) {
                             JLog.Info = $"Apply plugin for {contexts[c]}: {plugin.Method.DeclaringType.FullName}";

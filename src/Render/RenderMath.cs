@@ -153,7 +153,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render {
             }
 
             SizeF viewSizeInMm = GetViewInWorldMM(inputPlane, inputToView, viewInPixels);
-            if (viewSizeInMm.IsEmpty || viewSizeInMm.IsNaN()) {
+            if (viewSizeInMm.IsEmpty || Util2D.IsNaN(viewSizeInMm)) {
                 return null;
             }
             Matrix3D worldToInputToViewMm = GetWorldToViewMM(inputPlane, inputToView);   

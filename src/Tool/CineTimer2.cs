@@ -7,17 +7,6 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 {
-	/// <summary>
-	/// Common surface for frame timers; Skip lets the callback drop frames it fell behind on.
-	/// </summary>
-	public interface ICineTimer
-	{
-		float FramesPerSecond{ get; set; }
-		bool Skip{ get; set; }
-		void Start();
-		void Stop();
-	}
-
   /// <summary>
   /// Fires on the UI thread, so the handler never runs concurrently with itself; busy only guards
   /// against reentry from message pumping inside the callback.

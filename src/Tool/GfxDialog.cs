@@ -170,7 +170,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 			/// </summary>
 			public AlphaBar()
 			{
-				Orientation = Orientation.Horizontal;
+				Orientation = System.Windows.Forms.Orientation.Horizontal;
 				ValueChanged += new EventHandler(OnAlphaChanged);
 				Minimum = 0;
 				Maximum = 255;

@@ -251,7 +251,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
                 IPixMap create = new PixMap(clip.Height, clip.Width, depth, bitsPerElement, samplesPerPixel, sampleMode, ((IGrid)dest).CellHeight, 1f / ((IGrid)dest).CellSizeRatio, ArrayFactory.Create(dest.Pixels.GetType().GetElementType(), pixels.Length));
                 // The destination origin is the top-right cell, (height-1, 0) in the new grid,
                 // which gives the counterclockwise turn.
-                PixelOrientator.Orient(imageType, new Basic.Orientation(Constants.Orientation.TurnedCCW), dest.Pixels, ((IGrid)dest).Size, new Rectangle(Point.Empty, ((IGrid)dest).Size), create.Pixels, ((IGrid)create).Size, new Point(((IGrid)create).Size.Width - 1, 0));
+                PixelOrientator.Orient(imageType, new Basic.Orientation(90, false), dest.Pixels, ((IGrid)dest).Size, new Rectangle(Point.Empty, ((IGrid)dest).Size), create.Pixels, ((IGrid)create).Size, new Point(((IGrid)create).Size.Width - 1, 0));
                 ((System.IDisposable)dest).Dispose();
                 dest = create;
             }

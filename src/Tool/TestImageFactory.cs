@@ -10,8 +10,6 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Model;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pattern;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap;
-using Point = Zentevik.EvvaVex.Public.Viewing.Foundation.Types.Point;
-using Rect = Zentevik.EvvaVex.Public.Viewing.Foundation.Types.Rect;
 using Size = System.Drawing.Size;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool

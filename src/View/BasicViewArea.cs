@@ -4,7 +4,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Zentevik.EvvaVex.Private.Interfaces.Applications.Framework;
-using Zentevik.EvvaVex.Private.Viewing.Display.Interfaces.ModelControllers;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms;
@@ -12,10 +11,8 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Structures;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
-using Zentevik.EvvaVex.Private.Viewing.Display.Tools;
 
 #endregion
 

@@ -16,7 +16,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
                 CreateParams p = base.CreateParams;
                 // The transparent style lets content beneath show through; each pixmap is then
                 // drawn with alpha, one paint per layer above.
-                p.ExStyle |= WsExTransparent;	// since WS_EX_TRANSPARENT does not work for WS_EX_LAYERED..., so we draw on-the-fly each pixmap with alpha, only one paint per successor in the foreground..
+                p.ExStyle |= 0x20 /* WS_EX_TRANSPARENT */;	// since WS_EX_TRANSPARENT does not work for WS_EX_LAYERED..., so we draw on-the-fly each pixmap with alpha, only one paint per successor in the foreground..
                 return p;
             }
         }

@@ -10,6 +10,7 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
+using Zentevik.EvvaVex.Private.Viewing.Display.Model;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Render;
 

@@ -182,13 +182,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
                 // Aspects outside this list leave the renderer as it is.
                 if (arg!=null && arg is AspectArgs) {
                     AspectArgs aa = (AspectArgs) arg;
-                    if (aa.Contains(Aspect.Lut))             needed = true;
-                    if (aa.Contains(Aspect.Transformation))  needed = true;
-                    if (aa.Contains(Aspect.Filter))          needed = true;
-                    if (aa.Contains(Aspect.Mixing))          needed = true;
-                    if (aa.Contains(Aspect.Blending))       needed = true;
-                    if (aa.Contains(Aspect.Scene))          needed = true;
-                    if (aa.Contains(Aspect.ModalityLut))          needed = true;
+                    if (aa.Contains(AspectArgs.LUT))             needed = true;
+                    if (aa.Contains(AspectArgs.TRANSFORM))  needed = true;
+                    if (aa.Contains(AspectArgs.FILTER))          needed = true;
+                    if (aa.Contains(AspectArgs.MIXING))          needed = true;
+                    if (aa.Contains(AspectArgs.BLENDING))       needed = true;
+                    if (aa.Contains(AspectArgs.SCENE))          needed = true;
+                    if (aa.Contains(AspectArgs.MODALITYLUT))          needed = true;
                 }
             } else if (object.ReferenceEquals(sender, this) ) {
                 needed = true;

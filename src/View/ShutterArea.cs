@@ -35,8 +35,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
         {
             if (sender is IPresentationModel)
             {
-                AspectArgs aspectArgs = arg as AspectArgs;
-                if (aspectArgs != null && aspectArgs.Contains(Aspect.Contrast))
+                AspectArgs aspectArgs = arg is AspectArgs ? (AspectArgs)arg : AspectArgs.Empty;
+                if (aspectArgs.Contains(AspectArgs.SHUTTERS))
                 {
                     InvalidateRenderer();
                 }

@@ -10,7 +10,6 @@
             using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms;
             using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
             using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
-            using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Vectors;
             using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
             using Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap;
             using Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.D3d;

@@ -3,10 +3,6 @@ using System.Threading;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-using Solid;
-
-using Zentevik.EvvaVex.Private.Viewing.Display.Gdip;
-using Misc = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Misc;
 using Memory = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw

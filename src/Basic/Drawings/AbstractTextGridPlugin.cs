@@ -1,5 +1,6 @@
 using System.Drawing;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw;
+using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Drawings
 {

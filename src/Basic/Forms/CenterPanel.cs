@@ -23,7 +23,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
         public CenterPanel()
         {
             // The layout keeps the children centered both horizontally and vertically.
-            FlowLayout flow = new FlowLayout(this, FlowDirections.HCenter | FlowDirections.VCenter);
+            FlowLayout flow = new FlowLayout(this, FlowLayout.CENTER);
         }
 
         public CenterPanel(Control control)

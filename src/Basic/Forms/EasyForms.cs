@@ -340,7 +340,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
             /// <param name="inputform"></param>
             /// <param name="confirmButtonText"></param>
             public EasyDialogPanel(HashMap inputform, string confirmButtonText)
-                : this(inputform, confirmButtonText, null, null)
+                : this(inputform, confirmButtonText, null, (string)null)
             {
             }
 

@@ -61,7 +61,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
                 this.target.SuspendLayout();
                 // Types in both the old and new lists stay in place, so their existing instances
                 // keep their state; only the differences are removed or added.
-                IList<Type> intersection = Utils.Intersect(plugins, this.gfxPlugins);
+                IList<Type> intersection = Utils.Intersect<Type>(plugins, this.gfxPlugins);
 
                 IList<Type> remove = new List<Type>();
                 IList<Type> add = new List<Type>();

@@ -796,7 +796,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
             }
             else
             {
-                strBuf.Append(Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(obj));
+                strBuf.Append(Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(obj));
                 strBuf.Append(GetFields(obj, indent));
                 strBuf.Append(GetMethods(obj, indent));
                 strBuf.Append("\n");
@@ -822,14 +822,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             Type t = obj.GetType();
             string strValue = Enum.GetName(t, obj);
-            return "\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(obj) + " = " + strValue;
+            return "\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(obj) + " = " + strValue;
         }
 
         private static string GetPrimitive(object obj, int indent)
         {
             string prefix = ObjectInfo.Prefix(indent);
 
-            return "\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(obj) + " = " + obj;
+            return "\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(obj) + " = " + obj;
         }
 
         private static string GetFields(object obj, int indent)
@@ -1003,7 +1003,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                                             }
                                             else
                                             {
-                                                strMethodValue = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(answer);
+                                                strMethodValue = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(answer);
                                             }
                                             strBuf.Append("\n" + prefix + name + "() = " + strMethodValue);
                                         }
@@ -1035,7 +1035,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(list));
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(list));
             prefix += "    ";
 
             // At most MAX_ARRAY_ITEMS (512) entries are printed.
@@ -1057,7 +1057,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                 }
                 else
                 {
-                    strValue = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(val);
+                    strValue = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(val);
                 }
                 strBuf.Append("\n" + prefix + "element[" + i + "] = " + strValue);
             }
@@ -1081,7 +1081,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(arr));
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(arr));
             prefix += "    ";
 
             int iMax = MAX_ARRAY_ITEMS;
@@ -1115,7 +1115,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(arr));
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(arr));
             prefix += "    ";
 
             int iMax = MAX_ARRAY_ITEMS;
@@ -1142,7 +1142,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                     }
                     else
                     {
-                        strBuf.Append("\n" + prefix + "element[" + i + "] = " + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(val));
+                        strBuf.Append("\n" + prefix + "element[" + i + "] = " + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(val));
                     }
                 }
             }
@@ -1163,7 +1163,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                         // pattern.
                         if (val is uint)
                         {
-                            strBuf.Append(" (0x" + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.ToHex((int)(uint)val, 8) + ")");
+                            strBuf.Append(" (0x" + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.ToHex((int)(uint)val, 8) + ")");
                         }
                     }
                 }
@@ -1200,7 +1200,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(table));
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(table));
             prefix += "    ";
 
             int iMax = MAX_ARRAY_ITEMS;
@@ -1226,7 +1226,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                 }
                 else
                 {
-                    keyStr = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(key);
+                    keyStr = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(key);
                 }
 
                 string valStr;
@@ -1236,7 +1236,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
                 }
                 else
                 {
-                    valStr = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(val);
+                    valStr = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(val);
                 }
 
                 strBuf.Append("\n" + prefix + "entry[" + i + "] = " + keyStr + " ==> " + valStr);
@@ -1257,7 +1257,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(g) + "\n");
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(g) + "\n");
             prefix += "    ";
 
             strBuf.Append(prefix + Msg.Format("Clip", g.Clip));
@@ -1289,7 +1289,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log
 
             StringBuilder strBuf = new StringBuilder();
 
-            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log.Utils.Id(doc) + "\n");
+            strBuf.Append("\n" + prefix + Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils.Id(doc) + "\n");
             prefix += "    ";
 
             System.IO.StringWriter sw = new System.IO.StringWriter();

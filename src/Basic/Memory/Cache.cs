@@ -237,6 +237,25 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 			}
 		}
 
+		/// <summary>
+		/// Stores anObject under key as the most recently used entry; a key put again is replaced.
+		/// Does nothing while disabled.
+		/// </summary>
+		public static void Put(object key, object anObject)
+		{
+			if(!enabled)
+			{
+				return;
+			}
+			lock(cache)
+			{
+				keys.Remove(key);
+				cache[key] = anObject;
+				keys.Add(key);
+				Purge();
+			}
+		}
+
 		private static object FindKeyFor(object anObject)
 		{
 			foreach(object key in keys)

@@ -294,6 +294,27 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 	  Put(key, anObject, defaultExpireTime);
     }
 
+	/// <summary>
+	/// Stores anObject under key for expireTime seconds; a key put again is replaced and becomes the
+	/// newest. Does nothing while disabled.
+	/// </summary>
+	public static void Put(object key, object anObject, int expireTime)
+	{
+	  if (!enabled)
+	  {
+		return;
+	  }
+	  lock (trash)
+	  {
+		Remove(key);
+		int time = Math.Max(expireTime, 1) * 1000;
+		trash[key] = new object[] { anObject, new int[] { time, time } };
+		keys.Add(key);
+		objects.Add(anObject);
+		Purge();
+	  }
+	}
+
     public static object Get(object key)
 	{
 	  object anObject = null;

@@ -406,7 +406,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 		{
 			// An unset source type is inferred from depth: 8 or less means byte gray, 9 to 16
 			// means short gray, and anything deeper stays unset and is rejected in the loop.
-			if (srcImageType == ImageType.Unset)
+			if (srcImageType == ImageType.Undefined)
 			{
 				if (srcDepth <= 8)
 				{

@@ -8,7 +8,7 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render.Ipp;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.Hardware;
+using static Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.Hardware;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 {

@@ -408,7 +408,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Gfx
             {                            
                 for (int i = 0; i < coords3d.Length; i++)
                 {
-                    var geom = viewGeometry as ConeGeometry;
+                    var geom = (ConeGeometry)viewGeometry;
                     Line3F ray = new Line3F(geom.ViewerPosition, coords3d[i]);
                     Point3F intersection = anImagePlane.Intersect(ray, false);
                     projection = intersection * transformMatrix;

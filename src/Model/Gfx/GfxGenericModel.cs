@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
+using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;

@@ -1,5 +1,3 @@
-using Zentevik.EvvaVex.Private.Viewing.Display.Model.Decorators;
-
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Gfx
 {
     /// <summary>

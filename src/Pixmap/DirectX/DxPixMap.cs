@@ -22,6 +22,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX
         #region Members
 
         /// <summary>
+        /// Number of bits in a byte.
+        /// </summary>
+        public const int BitsPerByte = 8;
+
+        /// <summary>
         /// Direckt3d 9 texture.
         /// </summary>
         DxTexture texture;

@@ -6,7 +6,6 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Math;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model;
@@ -770,7 +769,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
                 }
                 else
                 {
-                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, depth, depthOut, numberOfSamples, SampleMode.Packed, template.CellWidth, template.CellSizeRatio);
+                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, depth, depthOut, numberOfSamples, SampleMode.Packed, template.CellWidth, template.CellSizeRatio, null);
                     pixmapOut.CacheEnabled = CacheEnabled;
                     Out = pixmapOut;
                 }
@@ -785,7 +784,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
                 }
                 else
                 {
-                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, 8, 8, numberOfSamples, SampleMode.PixelInterleaved, template.CellWidth, template.CellSizeRatio);
+                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, 8, 8, numberOfSamples, SampleMode.PixelInterleaved, template.CellWidth, template.CellSizeRatio, null);
                     pixmapOut.CacheEnabled = CacheEnabled;
                     Out = pixmapOut;
                 }
@@ -800,7 +799,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
                 }
                 else
                 {
-                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, 8, 8, numberOfSamples, SampleMode.BandInterleaved, template.CellWidth, template.CellSizeRatio);
+                    VolatilePixMap pixmapOut = new VolatilePixMap(aSize.Width, aSize.Height, 8, 8, numberOfSamples, SampleMode.BandInterleaved, template.CellWidth, template.CellSizeRatio, null);
                     pixmapOut.CacheEnabled = CacheEnabled;
                     Out = pixmapOut;
                 }

@@ -4,7 +4,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
 	using System.Drawing;
 	using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
 	using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
-	using Util = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Util;
 	using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 	using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 	using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render;
@@ -75,7 +74,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
 
 					// In draft quality the background interpolation is done later, so a method
 					// change alone does not invalidate the output.
-					if (Quality != Quality.Draft)
+					if (Quality != Quality.Low)
 					{
 						Valid = false;
 					}

@@ -259,7 +259,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
         }
         public static int GetPreferredAdapter(Control control)
         {
-            Control window = control.GetTopLevelControl();
+            Control window = FormUtil.GetTopLevelControl(control);
             // Uses the window centre first so a window that spans several screens is matched to
             // the screen holding most of it. Only if the centre is on no screen does the first
             // screen that overlaps the window win; -1 means it overlaps none.

@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Schema;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
+using Direct3D = Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManager
 {

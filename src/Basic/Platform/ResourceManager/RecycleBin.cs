@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
+using Direct3D = Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManager
 {

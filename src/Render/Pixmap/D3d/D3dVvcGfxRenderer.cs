@@ -7,7 +7,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.D3d
 
     using Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
-    using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Foundation.Geometry;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;

@@ -6,13 +6,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.DirectX
 
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
-    using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Foundation.Geometry;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
     using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX;
     using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX;
     using Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap;
     using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
+    using Orientation = Zentevik.EvvaVex.Private.Viewing.Display.Basic.Orientation;
 
     /// <summary>
     /// Applies image orienteations using direct X.

@@ -10,11 +10,9 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utils;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
-using Zentevik.EvvaVex.Public.Viewing.Foundation.Types;
 using Microsoft.Win32;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.DirectX

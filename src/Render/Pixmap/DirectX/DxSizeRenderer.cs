@@ -5,17 +5,15 @@ using System.Windows.Forms;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw.DirectX;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX.Generic;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Utility;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX;
 using Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
+using Direct3D = Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.DirectX
 {

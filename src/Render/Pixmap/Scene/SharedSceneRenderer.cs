@@ -4,7 +4,6 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
-using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.Model;
 using System.Collections;
 using System.Runtime.InteropServices;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model;

@@ -81,10 +81,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
 
             VVC.ReturnStatus status = request.RenderStart(renderables);
 
-			if (status == VVC.ReturnStatus.ReturnOk)
+			if (status == VVC.ReturnStatus.OK)
 			{
                 status = request.RenderWait();
-				if (status != VVC.ReturnStatus.ReturnOk)
+				if (status != VVC.ReturnStatus.OK)
 				{
 					JLog.Info = String.Format("RenderWait Direct3D failed ({0})", status);
 					// On failure the display is filled with its background so no partial frame is

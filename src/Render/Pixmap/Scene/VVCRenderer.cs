@@ -5,7 +5,7 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using VolumeId = Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume.VvcId;
 using IRenderable = Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume.IVvcObject;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;
-using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.VVC;
+using static Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.VVC;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
 {
@@ -381,7 +381,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
 
                             // Only a started request becomes active. A failed start is disposed of
                             // immediately, and Wait never waits on it.
-                            if (renderStatus == ReturnStatus.Success)
+                            if (renderStatus == ReturnStatus.OK)
                             {
                                 activeRequest = request;
                             }
@@ -434,7 +434,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
                                 request = null;
                             }
 
-                            if (renderStatus == ReturnStatus.Success)
+                            if (renderStatus == ReturnStatus.OK)
                             {
                                 renderedResolution = request.Resolution;
                                 request.RenderSpeed(ref renderSpeed);

@@ -1,0 +1,17 @@
+// Stand-in for System.Windows.Media.Media3D.Point3D of WPF's PresentationCore (which Mono lacks).
+namespace System.Windows.Media.Media3D
+{
+	public struct Point3D
+	{
+		public Point3D(double x, double y, double z)
+		{
+			X = x;
+			Y = y;
+			Z = z;
+		}
+
+		public double X { get; set; }
+		public double Y { get; set; }
+		public double Z { get; set; }
+	}
+}
