@@ -125,9 +125,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Viewer
 					System.Uri[] names=new Uri[files.Length];
 					for(int i=0;i<files.Length;i++)
 					{
-						// Builds a file Uri by prefixing the path; URLImageModel keys its shared
+						// Builds a file Uri from the absolute path; URLImageModel keys its shared
 						// models on the resulting AbsolutePath.
-						names[i]=new Uri("file:"+files[i]);
+						names[i]=new Uri(files[i]);
 					}
 					viewer.Init(names);
 					
