@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Configuration;
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Zentevik.EvvaVex.Public.Interfaces.Services.MemoryManager;
 
@@ -56,7 +57,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 			totalTime = 0;
 			// Allocated and immediately abandoned so that its finalizer fires at the next garbage
 			// collection.
-			new TrashCollector();
+			TrashCollector.Drop();
 		  }
 		  else
 		  {
@@ -84,6 +85,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 	  public TrashCollector()
 	  {
 		Trash.trashCollected = false;
+	  }
+
+	  /// <summary>
+	  /// Allocates in a frame of its own: Mono's conservative stack scan of the sleeping thread
+	  /// would otherwise keep the collector alive.
+	  /// </summary>
+	  [MethodImpl(MethodImplOptions.NoInlining)]
+	  public static void Drop()
+	  {
+		new TrashCollector();
 	  }
 
 	  /// <summary>
@@ -117,9 +128,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 		}
 		trashCollected = true;
 	  }
-
-	  private static readonly StopWatch stopWatch = new StopWatch();
 	}
+
+	// Held here, not in TrashCollector: under Mono the first collector would otherwise stay
+	// reachable from the class initialization it triggers.
+	private static readonly StopWatch stopWatch = new StopWatch();
 
 	#endregion trash maintenance
 	private Trash()
