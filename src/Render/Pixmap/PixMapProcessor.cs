@@ -16,7 +16,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
 /// Base for one stage in a chain of pixmaps: every data member forwards to Out, and update requests
 /// from the In stage are passed on to whoever set this stage's UpdateDelegate.
 /// </summary>
-public abstract class PixMapProcessor : IPixMap
+public abstract class PixMapProcessor : IPixMap, ICompose
 {
 	private IPixMap pixmapIn;
 
