@@ -221,7 +221,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		}
 
 		/// <summary>
-		/// Returns the pixel size derived from the image resolution, or null if there is no image.
+		/// Returns the pixel size derived from the image resolution, or null if there is no image or
+		/// no resolution.
 		/// </summary>
 		/// <returns>size in mm</returns>
 		public override double[] Spacing
@@ -230,7 +231,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 			{
 				double[] spacing = null;
 				Bitmap image=this.Image;
-				if (image!=null) 
+				// Mono's GDI+ gives 0 dpi for a file that stores no resolution (Windows gives 96);
+				// the spacing is then unknown.
+				if (image!=null && image.HorizontalResolution>0 && image.VerticalResolution>0) 
 				{
 					// Vertical resolution first and horizontal second, so index 0 is row spacing
 					// and index 1 is column spacing.

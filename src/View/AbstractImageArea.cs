@@ -487,6 +487,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
             if (skippedPaintRequests > 2 && HasImagesToDisplay && Width > 0 && Height > 0)
             {
                 skippedPaintRequests = 0;
+                TransparentLayer.InvalidateCovering(this, ev.InvalidRect);
                 BeginInvoke(new MethodInvoker(delegate
                 {
                     if (Visible)

@@ -38,6 +38,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
             base.Dispose(disposing);
         }
 
+        protected override void OnInvalidated(InvalidateEventArgs e) {
+            TransparentLayer.InvalidateCovering(this, e.InvalidRect);
+            base.OnInvalidated(e);
+        }
+
         public virtual void Print(RenderEventArgs ev, Color background) {
             this.InvokePaint(this, new PaintEventArgs(ev.Graphics, ev.ClipRectangle));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using Drawing = System.Drawing;
 using System.Windows.Forms;
 
@@ -13,6 +14,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
     /// A layer that paints nothing, so the controls beneath it show through.
     /// </summary>
     public class TransparentLayer : BasicControl {
+        /// <summary>
+        /// True where sibling windows do not show through a window (X11 under Mono).
+        /// </summary>
+        internal static readonly Boolean PaintsBeneath = Environment.OSVersion.Platform == PlatformID.Unix;
+
         #region Properties
         protected override CreateParams CreateParams {
             get {
@@ -80,6 +86,54 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
         #region Events
         protected override void OnPaint(PaintEventArgs ev) {
             // do not draw to get transparancy
+            if (PaintsBeneath && this.Parent != null) {
+                Control parent = this.Parent;
+                for (int i = parent.Controls.Count - 1; i > parent.Controls.GetChildIndex(this); i--) {
+                    this.PaintTree(parent.Controls[i], ev.Graphics, parent.Controls[i].Location - (Size)this.Location);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Where a window hides its siblings beneath it (X11 under Mono), a layer paints the
+        /// controls beneath it itself, layers excepted, each at its offset.
+        /// </summary>
+        private void PaintTree(Control c, Graphics g, Point at) {
+            if (!c.Visible || c is TransparentLayer) {
+                return;
+            }
+            GraphicsState state = g.Save();
+            g.TranslateTransform(at.X, at.Y);
+            g.IntersectClip(new Rectangle(Point.Empty, c.Size));
+            PaintEventArgs pea = new PaintEventArgs(g, new Rectangle(Point.Empty, c.Size));
+            this.InvokePaintBackground(c, pea);
+            this.InvokePaint(c, pea);
+            g.Restore(state);
+            for (int i = c.Controls.Count - 1; i >= 0; i--) {
+                this.PaintTree(c.Controls[i], g, at + (Size)c.Controls[i].Location);
+            }
+        }
+
+        /// <summary>
+        /// Where layers paint what lies beneath them, an invalidation of c is passed on to the
+        /// outermost visible layer above it.
+        /// </summary>
+        internal static void InvalidateCovering(Control c, Rectangle rect) {
+            if (!PaintsBeneath || c is TransparentLayer || !c.IsHandleCreated) {
+                return;
+            }
+            Control layer = null;
+            for (Control p = c; p.Parent != null; p = p.Parent) {
+                for (int i = p.Parent.Controls.GetChildIndex(p) - 1; i >= 0; i--) {
+                    Control l = p.Parent.Controls[i];
+                    if (l is TransparentLayer && l.Visible && l.IsHandleCreated && l.Bounds.IntersectsWith(p.Bounds)) {
+                        layer = l;
+                    }
+                }
+            }
+            if (layer != null) {
+                layer.Invalidate(layer.RectangleToClient(c.RectangleToScreen(rect)));
+            }
         }
 
         /// <summary>
