@@ -147,7 +147,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Viewer
 			{
 				// Menu items are not controls, so the owning form is reached through the main
 				// menu.
-				ViewerMain viewer=(ViewerMain) FormUtil.FindParent(GetMainMenu().GetForm(),typeof(ViewerMain));
+				ViewerMain viewer=(ViewerMain) GetMainMenu().GetForm();
 				viewer.PopupFileDialog();
 			}
 		}
