@@ -14,7 +14,7 @@ namespace ViewingTools.ToolBox
 	/// Draws a row for each view area of the form that shows an image, and draws them anew every
 	/// refresh period, so the rows follow the areas' images and settings while it is open.
 	/// </summary>
-	public abstract class AreaWindow : EasyForm
+	internal abstract class AreaWindow : EasyForm
 	{
 		private readonly Form form;
 		private readonly Timer timer = new Timer();
@@ -35,7 +35,7 @@ namespace ViewingTools.ToolBox
 		}
 
 		/// <summary>The view areas of the form that show an image, in grid order.</summary>
-		public ViewArea[] Areas
+		private ViewArea[] Areas
 		{
 			get { return Array.FindAll(ViewerTools.GetViewAreas(this.form), area => area.Selectable); }
 		}

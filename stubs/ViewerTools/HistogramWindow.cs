@@ -13,7 +13,7 @@ namespace ViewingTools.ToolBox
 	/// For each image: the counts of its pixel values (values across, counts up, scaled to the
 	/// largest bin) and their minimum, maximum and mean. Each image is counted once.
 	/// </summary>
-	public class HistogramWindow : AreaWindow
+	internal class HistogramWindow : AreaWindow
 	{
 		private readonly Dictionary<IImageModel, PixelHistogram> histograms = new Dictionary<IImageModel, PixelHistogram>();
 
@@ -22,7 +22,7 @@ namespace ViewingTools.ToolBox
 		}
 
 		/// <summary>The histogram of an area's image, counted on first use.</summary>
-		public PixelHistogram GetHistogram(ViewArea area)
+		private PixelHistogram GetHistogram(ViewArea area)
 		{
 			IImageModel image = area.GetImageModel(null);
 			PixelHistogram histogram;

@@ -14,9 +14,9 @@ namespace ViewingTools.ToolBox
 	/// Every tick, copies the screen around the cursor while it is over a view area of the form
 	/// (only the part inside that area) and shows it Zoom times larger, pixels as squares.
 	/// </summary>
-	public class LoupeWindow : EasyForm
+	internal class LoupeWindow : EasyForm
 	{
-		public const int Zoom = 4;
+		private const int Zoom = 4;
 
 		private readonly Form form;
 		private readonly Timer timer = new Timer();
@@ -35,14 +35,8 @@ namespace ViewingTools.ToolBox
 			this.timer.Start();
 		}
 
-		/// <summary>The last view copied, ClientSize / Zoom screen pixels; null before the cursor met an area.</summary>
-		public Bitmap View
-		{
-			get { return this.view; }
-		}
-
 		/// <summary>Copies the view around the screen point if it lies on a view area of the form.</summary>
-		public void Magnify(Point cursor)
+		private void Magnify(Point cursor)
 		{
 			foreach (ViewArea area in ViewerTools.GetViewAreas(this.form))
 			{

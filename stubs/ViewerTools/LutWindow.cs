@@ -12,14 +12,14 @@ namespace ViewingTools.ToolBox
 	/// For each image: window centre and width, contrast and brightness, and the LUT curve (input
 	/// 0..1 across, output 0..1 up).
 	/// </summary>
-	public class LutWindow : AreaWindow
+	internal class LutWindow : AreaWindow
 	{
 		public LutWindow(Form form) : base(form, "GL Trafos", 250, 0)
 		{
 		}
 
 		/// <summary>The settings line of an area's LUT, as the window shows it.</summary>
-		public static string Describe(ILutModel lut)
+		private static string Describe(ILutModel lut)
 		{
 			return string.Format("window {0:0.000} / {1:0.000}  contrast {2:0.000}  brightness {3:0.000}{4}{5}",
 				lut.WindowCenter, lut.WindowWidth, lut.Contrast, lut.Brightness,
