@@ -140,12 +140,7 @@ namespace Zentevik.EvvaVex.Public.Viewing.Foundation.DirectX.Direct3D
 
 	public class EffectHandle
 	{
-		private readonly string name;
-
-		private EffectHandle(string name) { this.name = name; }
-
-		public static EffectHandle FromString(string name) { return new EffectHandle(name); }
-		public override string ToString() { return name; }
+		public static EffectHandle FromString(string name) { return new EffectHandle(); }
 	}
 
 	/// <summary>A compiled shader effect.</summary>

@@ -5,15 +5,12 @@ using System;
 namespace Zentevik.EvvaVex.Private.Interfaces.Utilities
 {
 	/// <summary>
-	/// Marks a type whose breaking changes need review; Comment says why.
+	/// Marks a type whose breaking changes need review; the comment says why.
 	/// </summary>
 	public sealed class ControlledByTqtAttribute : Attribute
 	{
 		public ControlledByTqtAttribute(string comment)
 		{
-			Comment = comment;
 		}
-
-		public string Comment { get; }
 	}
 }

@@ -39,7 +39,6 @@ namespace Zentevik.EvvaVex.Private.Interfaces.Viewing.Display
 		double[] Spacing { get; }
 		Array GetPixels(int frame);
 		Array Pixels { get; }
-		Array PixelsRGB8 { get; }
 	}
 
 	/// <summary>

@@ -7,17 +7,15 @@ namespace Zentevik.EvvaVex.Private.Interfaces.Viewing.Volume
 {
 	/// <summary>Opaque, pointer-sized id of a renderer object; passed by value to the native renderer.</summary>
 	[StructLayout(LayoutKind.Sequential)]
-	public struct VvcId : IEquatable<VvcId>
+	public struct VvcId
 	{
 		private IntPtr handle;
 
 		/// <summary>The id of no object.</summary>
 		public static readonly VvcId Nil = new VvcId();
 
-		public bool Equals(VvcId other) { return handle == other.handle; }
-		public override bool Equals(object obj) { return obj is VvcId && Equals((VvcId)obj); }
+		public override bool Equals(object obj) { return obj is VvcId && ((VvcId)obj).handle == handle; }
 		public override int GetHashCode() { return handle.GetHashCode(); }
-		public override string ToString() { return "VvcId:" + handle.ToInt64(); }
 		public static bool operator ==(VvcId a, VvcId b) { return a.handle == b.handle; }
 		public static bool operator !=(VvcId a, VvcId b) { return a.handle != b.handle; }
 	}
