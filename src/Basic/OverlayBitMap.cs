@@ -12,7 +12,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		private readonly Size size;
 		private byte[] bits;
 		private Rectangle innerRectangle;
-		private Color color = Color.Empty;
 
 		public OverlayBitMap(int width, int height)
 		{
@@ -55,13 +54,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		}
 
 		/// <summary>
-		/// Colour to paint the set cells with; Empty means the colour of the owning layer.
+		/// Colour to paint the set cells with; Empty (nothing sets it) means the colour of the owning layer.
 		/// </summary>
-		public Color Color
-		{
-			get { return this.color; }
-			set { this.color = value; }
-		}
+		public Color Color { get; }
 
 		/// <summary>
 		/// Bounds of the cells set so far; no cell outside it is set.
