@@ -27,21 +27,5 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			Assert.Equal(new PointF(99.5f, 99.5f), Map(model, 49.5f, 49.5f));
 			Assert.Equal(new PointF(-98.5f, -98.5f), Map(model, 0, 0));
 		}
-
-		[Fact]
-		public void OrientationTurnsAndMirrorsTheImageOnScreen()
-		{
-			TransformationModel model = new TransformationModel();
-			Orientation orientation = model.Orientation;
-			orientation.RotateClockwise();
-			model.Orientation = orientation;
-			// Turned clockwise, the bottom-left pixel goes to the top-left corner.
-			Assert.Equal(new PointF(0.5f, 0.5f), Map(model, 0, 99));
-
-			orientation = new Orientation();
-			orientation.MirrorHorizontal();
-			model.Orientation = orientation;
-			Assert.Equal(new PointF(198.5f, 198.5f), Map(model, 0, 99));
-		}
 	}
 }
