@@ -792,12 +792,29 @@
             #region IPrint Members
 
             /// <summary>
-            /// Method to print the view area; does nothing.
+            /// Method to print the view area: the layers of the current area, bottom up.
             /// </summary>
             /// <param name="ev">The render event args.</param>
             /// <param name="background">color used.</param>
             public override void Print(RenderEventArgs ev, Color background)
             {
+            BasicViewArea area = CurrentArea;
+            if (area == null)
+            {
+            return;
+            }
+
+            // The last child is the bottom layer, so upper layers are drawn over lower ones; layers
+            // with nothing to render are skipped, as when the screen blends them.
+            for (int i = area.Controls.Count - 1; i >= 0; i--)
+            {
+            IPrint layer = area.Controls[i] as IPrint;
+            IPrintInfo info = layer as IPrintInfo;
+            if (layer != null && (info == null || info.NeedsRendering))
+            {
+            layer.Print(ev, background);
+            }
+            }
             }
 
             #endregion IPrint Members
