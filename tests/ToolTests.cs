@@ -44,6 +44,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			return new MouseEventArgs(button, 1, p.X, p.Y, 0);
 		}
 
+		/// <summary>The viewer's pane over its view area, as when the mouse is on the area.</summary>
+		private static UIPane Pane(ViewerControl viewer)
+		{
+			UIPane pane = (UIPane)FormUtil.FindChild(viewer, typeof(UIPane));
+			pane.Dragged = FormUtil.FindChild(viewer, typeof(ViewArea));
+			return pane;
+		}
+
 		/// <summary>Feeds a press, a drag and a release to a fresh handler, as the pane does.</summary>
 		private static void Drag(UIHandler handler, UIPane pane, Point from, Point to)
 		{
@@ -132,6 +140,114 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			form.Dispose();
 
 			Assert.Equal(new uint[] { 10, 200, 30 }, new[] { pixel.Red, pixel.Green, pixel.Blue });
+		}
+
+		private static Control Find(Control parent, string text)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				Control found = child.Text == text ? child : Find(child, text);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void GfxDialogArmsAShapeThatTheNextDragCreates()
+		{
+			Form form = ShowViewer(Color.Red, out ViewerControl viewer);
+			GfxDialog dialog = new GfxDialog(form);
+			((Button)Find(dialog, "GfxRectangle")).PerformClick();
+			((ComboBox)Find(dialog, "LineWidth 3")).SelectedItem = "LineWidth 5";
+			UIPane pane = Pane(viewer);
+
+			Drag(new GfxHandler(), pane, new Point(60, 60), new Point(140, 140));
+
+			IGfxGenericModel shape = ViewerTools.GetViewAreas(form)[0].GetPresentationModel(null).Gfx.DefaultLayer.Children[0];
+			form.Dispose();
+			Assert.IsType<GfxRectangleModel>(shape);
+			Assert.Equal(5f, ((IGfxGeneric2DModel)shape).LineWidth);
+			Assert.Equal(GfxHandler.Color.ToArgb(), ((IGfxGeneric2DModel)shape).Color.ToArgb());
+			Assert.Null(GfxHandler.ConstructionType);
+		}
+
+		[Fact]
+		public void TypingEditsTheSelectedTextAndBackspaceOnEmptyTextDeletesIt()
+		{
+			Form form = ShowViewer(Color.Red, out ViewerControl viewer);
+			UIPane pane = Pane(viewer);
+			GfxHandler.ConstructionType = typeof(GfxTextBoxModel);
+			Drag(new GfxHandler(), pane, new Point(60, 60), new Point(140, 140));
+			IGfxLayerModel layer = ViewerTools.GetViewAreas(form)[0].GetPresentationModel(null).Gfx.DefaultLayer;
+			IGfxStringModel text = (IGfxStringModel)layer.Children[0];
+			text.Text = "";
+
+			UIHandler keys = new TextEditHandler { UIPane = pane };
+			string typed = "";
+			foreach (Keys key in new[] { Keys.ShiftKey | Keys.Shift, Keys.H | Keys.Shift, Keys.I, Keys.Back, Keys.Back, Keys.Back })
+			{
+				keys.HandleEvent(typeof(Control).GetEvent("KeyDown"), new KeyEventArgs(key));
+				typed += text.Text + ",";
+			}
+			form.Dispose();
+
+			Assert.Equal(",H,Hi,H,,,", typed);
+			Assert.Equal(0, layer.ChildCount);
+		}
+
+		[Fact]
+		public void MeasurementPointShowsThePixelValue()
+		{
+			Form form = ShowViewer(Color.FromArgb(40, 50, 60), out ViewerControl viewer);
+			UIPane pane = Pane(viewer);
+			// Alt+Right arms the measurement point (UITable).
+			GfxHandler.ConstructionType = typeof(GfxMeasurementPointModel);
+
+			Drag(new GfxHandler(), pane, new Point(100, 100), new Point(100, 100));
+
+			GfxMeasurementPointModel point = (GfxMeasurementPointModel)ViewerTools.GetViewAreas(form)[0].GetPresentationModel(null).Gfx.DefaultLayer.Children[0];
+			form.Dispose();
+			Assert.Equal("[40,50,60]", point.Text);
+		}
+
+		[Fact]
+		public void LogToolShowsFilteredLogAndLogEventsTurnsOnCallbackLogging()
+		{
+			LogTool tool = new LogTool();
+			Find(tool, "filter:").Parent.Controls.OfType<EasyTextBox>().Single().Text = "apple";
+			JLog.Info = "pear line";
+			JLog.Info = "apple line";
+			string log = tool.Controls.OfType<RichTextBox>().Single().Text;
+			((Button)Find(tool, "Log Events")).PerformClick();
+			bool logCallbacks = Notifier.LogCallbacks;
+			Notifier.LogCallbacks = false;
+			tool.Dispose();
+
+			Assert.Contains("apple line", log);
+			Assert.DoesNotContain("pear", log);
+			Assert.True(logCallbacks);
+		}
+
+		[Fact]
+		public void FullScreenShowsTheViewerAloneAndEscapePutsItBack()
+		{
+			Form form = ShowViewer(Color.Red, out ViewerControl viewer);
+			UIPane pane = Pane(viewer);
+			// The view of Ctrl+Alt double-click.
+			FullScreenForm full = new FullScreenForm(viewer);
+			Application.DoEvents();
+			Assert.Same(full, viewer.Parent);
+			Assert.Equal(Screen.PrimaryScreen.Bounds.Size, full.Size);
+
+			bool handled = new FullScreenHandler { UIPane = pane }.HandleEvent(typeof(Control).GetEvent("KeyDown"), new KeyEventArgs(Keys.Escape));
+
+			Assert.True(handled);
+			Assert.True(full.IsDisposed);
+			Assert.Same(form, viewer.Parent);
+			form.Dispose();
 		}
 
 		[Fact]

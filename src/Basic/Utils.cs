@@ -724,19 +724,21 @@ public static class Utils
     /// <returns></returns>
     public static int ToAscii(System.Windows.Forms.KeyEventArgs keyArgs)
     {
-        int c = keyArgs.KeyValue;
+        // KeyCode rather than KeyValue: under Mono KeyValue also carries the modifier bits, so
+        // Shift alone would give 65552 and be typed as a character.
+        int c = (int)keyArgs.KeyCode;
 
         // With Shift held, the key code is returned unchanged, which is the upper-case letter for
         // A-Z.
         if (keyArgs.Shift)
         {
-            c = keyArgs.KeyValue;
+            c = (int)keyArgs.KeyCode;
         }
         else if (c > 32 && c < 127)
         {
             // Setting bit 0x20 turns key code 65 ('A') into 97 ('a'). Every other code from 33 to
             // 126 also gets this bit set.
-            c = keyArgs.KeyValue | ('a' - 'A');
+            c = (int)keyArgs.KeyCode | ('a' - 'A');
         }
 
         return c;

@@ -66,6 +66,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Gfx
 		#endregion
 
 		#region Constructors
+		/// <summary>
+		/// Corners not yet placed; the form GfxHandler creates from the GfxDialog's choice.
+		/// </summary>
+		public GfxTextBoxModel()
+		{
+			font = FontFactory.PreferredFont;
+			AllowRotation = AllowRotationByDefault;
+		}
 		public GfxTextBoxModel(PointF topLeft, PointF bottumRight):base(topLeft, bottumRight)
 		{
 			font = FontFactory.PreferredFont;
