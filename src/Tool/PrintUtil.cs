@@ -149,7 +149,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
             PrintPreviewDialog dlg = new PrintPreviewDialog();
             dlg.Document = GetPrintDocument(true);
             dlg.TopMost = true;
+            PrintController controller = dlg.Document.PrintController;
             dlg.ShowDialog();
+            // Mono's preview leaves its own controller on the document, which made the next
+            // preview empty and a print go to the old preview; the document gets its own back.
+            dlg.Document.PrintController = controller;
             dlg.Dispose();
         }
 

@@ -187,7 +187,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 					PrintPreviewDialog dialog=new PrintPreviewDialog();
 					dialog.TopMost=true;
 					dialog.Document=((Panel)this.Parent).PrintDocument;
+					PrintController controller=dialog.Document.PrintController;
 					dialog.ShowDialog();
+					// As in PrintUtil.Preview: Mono's preview leaves its controller on the document.
+					dialog.Document.PrintController=controller;
 				}
 			}
 			private PrintDocument PrintDocument
