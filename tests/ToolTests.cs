@@ -236,7 +236,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 		{
 			Form form = ShowViewer(Color.Red, out ViewerControl viewer);
 			UIPane pane = Pane(viewer);
-			// The view of Ctrl+Alt double-click.
+			// What Ctrl+Alt double-click opens (FullScreenHandler reads the real modifier keys).
 			FullScreenForm full = new FullScreenForm(viewer);
 			Application.DoEvents();
 			Assert.Same(full, viewer.Parent);
