@@ -66,11 +66,41 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			public PageDocument(ViewArea[] areas) : base(areas)
 			{
 			}
-			public void PrintPage(PrintPageEventArgs page)
+			public void PrintOnePage(PrintPageEventArgs page)
 			{
 				OnBeginPrint(new PrintEventArgs());
 				OnPrintPage(page);
 			}
+		}
+
+		private class ControlPageDocument : ControlPrintDocument
+		{
+			public ControlPageDocument(Control control) : base(control)
+			{
+			}
+			public void PrintOnePage(PrintPageEventArgs page)
+			{
+				OnPrintPage(page);
+			}
+		}
+
+		[Fact]
+		public void PrintButtonPrintsACloneOfTheViewer()
+		{
+			Form form = ShowViewer(Color.Red, out ViewerControl viewer);
+			// As the Print ... button and its PrintUtil do: a clone of the viewer on a print sheet.
+			PrintSheet sheet = new PrintSheet { Contents = (Control)viewer.Clone() };
+			Bitmap page = new Bitmap(200, 200);
+			using (Graphics g = Graphics.FromImage(page))
+			{
+				g.Clear(Color.White);
+				new ControlPageDocument(sheet).PrintOnePage(new PrintPageEventArgs(g, new Rectangle(20, 20, 160, 160), new Rectangle(0, 0, 200, 200), null));
+			}
+			sheet.Dispose();
+			form.Dispose();
+
+			Assert.Equal(Color.Red.ToArgb(), page.GetPixel(100, 100).ToArgb());
+			Assert.Equal(Color.White.ToArgb(), page.GetPixel(5, 5).ToArgb());
 		}
 
 		[Fact]
@@ -82,7 +112,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			{
 				g.Clear(Color.White);
 				PrintPageEventArgs args = new PrintPageEventArgs(g, new Rectangle(20, 20, 160, 160), new Rectangle(0, 0, 200, 200), null);
-				new PageDocument(ViewerTools.GetViewAreas(form)).PrintPage(args);
+				new PageDocument(ViewerTools.GetViewAreas(form)).PrintOnePage(args);
 				Assert.False(args.HasMorePages);
 			}
 			form.Dispose();
