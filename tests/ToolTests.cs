@@ -104,6 +104,21 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 		}
 
 		[Fact]
+		public void PrinterGraphicsWithoutVisibleClipSizeTheSheetToTheMargins()
+		{
+			// libgdiplus gives a printer's Graphics an empty visible clip: the event's page bounds count.
+			PrintSheet sheet = new PrintSheet { Contents = new Panel() };
+			using (Graphics g = Graphics.FromImage(new Bitmap(200, 200)))
+			{
+				g.SetClip(Rectangle.Empty);
+				new ControlPageDocument(sheet).PrintOnePage(new PrintPageEventArgs(g, new Rectangle(20, 20, 160, 160), new Rectangle(0, 0, 200, 200), null));
+			}
+			sheet.Dispose();
+
+			Assert.Equal(new Size(160, 160), sheet.Size);
+		}
+
+		[Fact]
 		public void PrintViewAreasPutsTheDisplayedImageOnThePage()
 		{
 			Form form = ShowViewer(Color.Red, out ViewerControl viewer);

@@ -71,12 +71,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 
 		private Rectangle GetPageBounds(PrintPageEventArgs e)
 		{
-			if(preview)
+			RectangleF bnds = e.Graphics.VisibleClipBounds;
+			if(preview || bnds.IsEmpty)
 			{
-				// Preview graphics already report page bounds in hundredths of an inch.
+				// Preview graphics already report page bounds in hundredths of an inch, and so does
+				// the event when the printer graphics give no visible clip (libgdiplus).
 				return e.PageBounds;
 			}
-			RectangleF bnds = e.Graphics.VisibleClipBounds;
 			PointF[] pts = new PointF[] { new PointF(bnds.Width, bnds.Height) };
 			e.Graphics.TransformPoints(CoordinateSpace.Device, CoordinateSpace.Page, pts);
 			// Converts the printable device size to hundredths of an inch: 1700 px at 200 dpi

@@ -150,9 +150,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
             dlg.Document = GetPrintDocument(true);
             dlg.TopMost = true;
             PrintController controller = dlg.Document.PrintController;
+            // Mono's preview keeps the status controller that its print dialog leaves on the
+            // document, and so printed instead of previewing after a print; it also leaves its own
+            // controller on the document. The preview starts from none, the document gets its own back.
+            dlg.Document.PrintController = null;
             dlg.ShowDialog();
-            // Mono's preview leaves its own controller on the document, which made the next
-            // preview empty and a print go to the old preview; the document gets its own back.
             dlg.Document.PrintController = controller;
             dlg.Dispose();
         }

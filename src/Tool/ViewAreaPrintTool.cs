@@ -188,8 +188,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 					dialog.TopMost=true;
 					dialog.Document=((Panel)this.Parent).PrintDocument;
 					PrintController controller=dialog.Document.PrintController;
+					// As in PrintUtil.Preview: Mono's preview keeps a print dialog's controller and
+					// leaves its own on the document.
+					dialog.Document.PrintController=null;
 					dialog.ShowDialog();
-					// As in PrintUtil.Preview: Mono's preview leaves its controller on the document.
 					dialog.Document.PrintController=controller;
 				}
 			}
