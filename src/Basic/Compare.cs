@@ -357,6 +357,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 			{
 				return false;
 			}
+			if (a.Rank > 1 || b.Rank > 1)
+			{
+				return true;
+			}
 			for (i = 0; i < l; i++)
 			{
 				// Boxed floats and doubles reach Equals(object, object), so they are compared
