@@ -531,11 +531,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw
             // The cache key is the spacing in hundredths: 12.345 gives 1234, so spacings within
             // 0.01 share an entry.
             Int32 spaceAsInt = (int)(lineSpacing * 100);
-            if (lineSpace2FontSize.ContainsKey(spaceAsInt))
+            String cacheKey = this.Font.Name + "|" + (Int32)this.Font.Style + "|" + spaceAsInt;
+            float cachedSize;
+            Boolean found;
+            lock (lineSpace2FontSize)
             {
-                // The cache is static and keyed only by spacing, so its size is reused across font
-                // names and styles.
-                return FontFactory.CreatePixel(this.Font.Name, lineSpace2FontSize[spaceAsInt], this.Font.Style);
+                found = lineSpace2FontSize.TryGetValue(cacheKey, out cachedSize);
+            }
+            if (found)
+            {
+                // The cache is static and keyed by font name, style and spacing.
+                return FontFactory.CreatePixel(this.Font.Name, cachedSize, this.Font.Style);
             }
 
             // begin with the unknows Font.Height, so we get unscaled size to high estimate
@@ -570,14 +576,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw
             }
             // The cached size is clamped, but the returned font is the one built in the last round
             // before clamping.
-            lineSpace2FontSize[spaceAsInt] = fontAim;
+            lock (lineSpace2FontSize)
+            {
+                lineSpace2FontSize[cacheKey] = fontAim;
+            }
             return font;
         }
 
         /// <summary>
         /// Shared by all instances and never cleared.
         /// </summary>
-        private static readonly Dictionary<Int32, float> lineSpace2FontSize = new Dictionary<Int32, float>();
+        private static readonly Dictionary<String, float> lineSpace2FontSize = new Dictionary<String, float>();
 
         public Object Clone()
         {
