@@ -25,7 +25,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
         {
             // Defaults first, so a missing or unreadable configuration still leaves a usable size
             // and style.
-            preferredFontSize = Resources.Scale(8);
+            preferredFontSize = 8;
             preferredFontStyle = FontStyle.Regular;
 
             // A failure in Config (for example a non-numeric size) is logged and must not stop the
