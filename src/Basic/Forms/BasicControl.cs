@@ -52,14 +52,28 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
         /// </summary>
         private Int32 freezeCount;
 
+        /// <summary>
+        /// Set when the last unfreeze came while hidden, until the control is shown.
+        /// </summary>
+        private Boolean redrawPending;
+
+        protected override void OnVisibleChanged(EventArgs e) {
+            if (this.redrawPending && this.Visible && this.IsHandleCreated) {
+                this.redrawPending = false;
+                PlatformUSER32.SendMessage(this.Handle, 11, (IntPtr)1, (IntPtr)0);	// WM_SETREDRAW
+                this.Invalidate(true);
+            }
+            base.OnVisibleChanged(e);
+        }
+
         public Boolean Freeze {
             get {
                 return this.freezeCount > 0;
             }
             set {
                 MethodInvoker invoker = null;
-                // Ignored without a handle or while hidden, so the count is not changed then.
-                if (!this.IsHandleCreated || !this.Visible) {
+                // Ignored without a handle, or a freeze while hidden, so the count is not changed then.
+                if (!this.IsHandleCreated || (!this.Visible && value)) {
                     return;
                 }
                 if (this.InvokeRequired) {
@@ -83,6 +97,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
                         return;
                     }
                     if (--this.freezeCount == 0) {
+                        // WM_SETREDRAW would show a hidden window, so a hidden control turns
+                        // redrawing back on when it is shown again.
+                        if (!this.Visible) {
+                            this.redrawPending = true;
+                            return;
+                        }
                         PlatformUSER32.SendMessage(this.Handle, 11, (IntPtr)1, (IntPtr)0);	// WM_SETREDRAW
                         // Redrawing is turned back on and the control and its children are
                         // repainted to show the changes made while frozen.
