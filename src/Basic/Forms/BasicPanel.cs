@@ -49,13 +49,27 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
         /// </summary>
         private Int32 freezeCount;
 
+        /// <summary>
+        /// Set when the last unfreeze came while hidden, until the control is shown.
+        /// </summary>
+        private Boolean redrawPending;
+
+        protected override void OnVisibleChanged(EventArgs e) {
+            if (this.redrawPending && this.Visible && this.IsHandleCreated) {
+                this.redrawPending = false;
+                PlatformUSER32.SendMessage(this.Handle, 11, (IntPtr)1, (IntPtr)0);	// WM_SETREDRAW
+                this.Invalidate(true);
+            }
+            base.OnVisibleChanged(e);
+        }
+
         public Boolean Freeze {
             get {
                 return this.freezeCount > 0;
             }
             set {
                 MethodInvoker invoker = null;
-                if (!this.IsHandleCreated || !this.Visible) {
+                if (!this.IsHandleCreated || (value && !this.Visible)) {
                     return;
                 }
                 // Re-runs the setter on the owning thread, where window messages must be sent.
@@ -77,6 +91,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
                         return;
                     }
                     if (--this.freezeCount == 0) {
+                        // WM_SETREDRAW would show a hidden window, so a hidden control turns
+                        // redrawing back on when it is shown again.
+                        if (!this.Visible) {
+                            this.redrawPending = true;
+                            return;
+                        }
                         PlatformUSER32.SendMessage(this.Handle, 11, (IntPtr)1, (IntPtr)0);	// WM_SETREDRAW
                         // Repaints the panel and its children to show changes made while frozen.
                         this.Invalidate(true);
