@@ -71,6 +71,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
         {
             // Calls are serialized; invoking this from the creation thread itself runs the
             // delegate directly.
+            if (!InvokeRequired)
+            {
+                return method.DynamicInvoke(args);
+            }
             lock (typeof(ControlFactory))
             {
                 if (InvokeRequired)
@@ -83,6 +87,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
 
         public static Object Invoke(Delegate method)
         {
+            if (!InvokeRequired)
+            {
+                return method.DynamicInvoke(null);
+            }
             lock (typeof(ControlFactory))
             {
                 if (InvokeRequired)
