@@ -122,11 +122,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms {
 
         // Use OnShown instead of OnLoad or OnResize event to keep it active before last user request.
         protected override void OnShown(EventArgs e) {
-            // Bounds are applied again once the form is shown, and the control fills the whole
-            // screen from the form's origin.
-            this.Bounds = screenBounds;
-            if (fullScreenControl != null) {
-                fullScreenControl.Bounds = new Rectangle(Point.Empty, screenBounds.Size);
+            // When a screen was resolved, bounds are applied again once the form is shown, and the
+            // control fills the whole screen from the form's origin.
+            if (!screenBounds.IsEmpty) {
+                this.Bounds = screenBounds;
+                if (fullScreenControl != null) {
+                    fullScreenControl.Bounds = new Rectangle(Point.Empty, screenBounds.Size);
+                }
             }
             base.OnShown(e);
         }
