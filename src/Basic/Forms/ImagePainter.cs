@@ -334,7 +334,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
                 if (pixels.GetType() == typeof(byte[]))
                 {
                     var grayPixels = (byte[]) pixels;
-                    if (useIndexedGrayBitmap) //faster, but starts to flicker if moving both windows like hell
+                    if (useIndexedGrayBitmap && pixm.Size.Width % 4 == 0) //faster, but starts to flicker if moving both windows like hell
                     {
                         //class member is ok, because this would be the standard for all viewports                       
                         if (grayPalette == null)
