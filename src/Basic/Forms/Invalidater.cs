@@ -38,9 +38,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
         /// <seealso cref="Control.Invalidate()"></seealso>
         public void Invalidate(int collapsePeriod)
         {
-            // Bounds is in parent coordinates but is passed as a rectangle of the target itself;
-            // with a nonzero location it may cover too little of the target.
-            Invalidate(this.target.Bounds, collapsePeriod);
+            // The client rectangle is in the target's own coordinates, as Control.Invalidate expects.
+            Invalidate(this.target.ClientRectangle, collapsePeriod);
         }
 
         /// <summary>
