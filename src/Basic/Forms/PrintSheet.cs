@@ -153,8 +153,11 @@ public class PrintSheet : BasicControl
     {
         // A resize invalidates the layout because header, footer and side strip sizes come from
         // ClientSize.
+        bool wasComposed = composed;
         composed = false;
         base.OnResize(e);
+        if (wasComposed)
+            Compose();
     }
 
     public virtual void Compose()
