@@ -45,6 +45,12 @@ public class RetainedControl : BasicControl
     private Object retainedImageLock = null;
 
     /// <summary>
+    /// Set while the retained image is being composed, so a paint made by the
+    /// composition itself does not request the retained image again.
+    /// </summary>
+    private bool composingRetainedImage = false;
+
+    /// <summary>
     /// Graphics used for off line drawing. This object is lazily created
     /// by the <see cref="OfflineGraphics"/> property.
     /// </summary>
@@ -81,7 +87,16 @@ public class RetainedControl : BasicControl
                     // The flag is set before composing, so an InvalidateRetainedImage call made
                     // during composition still forces another rebuild.
                     retainedImageIsValid = true;
-                    IRetainedImage newImage = this.ComposeRetainedImage(this.retainedImage);
+                    IRetainedImage newImage;
+                    composingRetainedImage = true;
+                    try
+                    {
+                        newImage = this.ComposeRetainedImage(this.retainedImage);
+                    }
+                    finally
+                    {
+                        composingRetainedImage = false;
+                    }
                     // CreateRetainedImage may return the same object when the size is unchanged,
                     // so only a replaced image is disposed.
                     if (newImage != this.retainedImage && this.retainedImage != null)
@@ -351,6 +366,12 @@ public class RetainedControl : BasicControl
         // replaced or disposed while it is copied.
         lock (RetainedImageLock)
         {
+            // A paint issued while composing on this thread draws nothing from the retained image.
+            if (composingRetainedImage)
+            {
+                return;
+            }
+
             // Will create the localRetainedImage if not defined
             IRetainedImage localRetainedImage = RetainedImage;
 
