@@ -96,9 +96,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
 				// PaintUnscaled draws nothing.
 				if ((result == null) && (imageResource != null) && (imageResource is Image))
 				{
-					// The new painter is not stored in WeakPainter, so each paint without a cached
-					// painter makes a fresh one and Flush cannot dispose it.
+					// The new painter is stored in WeakPainter, so later paints reuse it and Flush
+					// can dispose it.
 					result = new ImagePainter((Image) imageResource);
+					WeakPainter = result;
 				}
 
 				return result;
@@ -176,10 +177,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
 
 		/// <summary>Release the image resource and any cached painter.</summary>
 		public virtual void Dispose() {
-			// Clearing the resource first drops the reference to the cached painter, so the Flush
-			// that follows finds nothing to dispose.
-			ImageResource = null;
+			// Flushing first disposes the cached painter before the resource drops the reference.
 			Flush();
+			ImageResource = null;
 		}
 
 		/// <summary>Un-cache any GPU resources held by the <see cref="IPainter"/> for this image.</summary>
