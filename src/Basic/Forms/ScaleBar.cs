@@ -70,7 +70,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
 
 			// The font is sized from the client height in pixels, so a 16 pixel bar gets 14 pixel
 			// text; a client height of 2 or less gives a non-positive size.
-			Font	font = new Font(FontFactory.PreferredFontName, ClientSize.Height - 2, FontStyle.Bold, GraphicsUnit.Pixel);
+			using (Font	font = new Font(FontFactory.PreferredFontName, ClientSize.Height - 2, FontStyle.Bold, GraphicsUnit.Pixel))
 			for (int i = 0 ; i < tickCount ; i++) {
 				// Labels are spread evenly from Low to High; tickCount must be at least 2, since 1
 				// divides by zero. With 0..100 and 5 ticks the labels are 0, 25, 50, 75, 100.
