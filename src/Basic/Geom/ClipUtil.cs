@@ -137,7 +137,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 			double num = (double)srcWindow.Width / (double)dstRect.Width;
 			double num2 = (double)srcWindow.Height / (double)dstRect.Height;
 			// Only a partial clip shifts the window; a full-size result leaves it as given.
-			if (ClipUtil.IsClippedPartial(clippedDstRect, dstSize))
+			if (ClipUtil.IsClippedPartial(clippedDstRect, dstRect.Size))
 			{
 				clippedSrcWindow.X += (double)(clippedDstRect.X - dstRect.X) * num;
 				clippedSrcWindow.Y += (double)(clippedDstRect.Y - dstRect.Y) * num2;
