@@ -185,7 +185,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 			float num4 = pt.Y - this.Y1;
 			float num5 = num3 * num + num4 * num2;
 			float num6 = num5 * num5 / (num * num + num2 * num2);
-			return num3 * num3 + num4 * num4 - num6;
+			return Math.Max(0f, num3 * num3 + num4 * num4 - num6);
 		}
 		/// <summary>
 		/// Before P1 the distance is measured to P1, past P2 to P2; otherwise to the line.
@@ -218,7 +218,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 					num6 = num5 * num5 / (num * num + num2 * num2);
 				}
 			}
-			return num3 * num3 + num4 * num4 - num6;
+			return Math.Max(0f, num3 * num3 + num4 * num4 - num6);
 		}
 		/// <summary>
 		/// Segments cross when each has the other's ends on opposite sides or touching; a result of
