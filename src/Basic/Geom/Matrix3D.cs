@@ -328,15 +328,15 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
         /// </summary>
         public void SetToUnity() {
 			// normalize main vectors
-            Point3F Xi = new Point3F(m00,m01,m02).AsUnitVector;
-            // This normalises each row of the linear part and sets the translation to zero. A zero
-            // row produces NaN through AsUnitVector.
-            Point3F Yi = new Point3F(m10,m11,m12).AsUnitVector;
-            Point3F Zi = new Point3F(m20,m21,m22).AsUnitVector;
+            Point3F Xi = new Point3F(m00,m10,m20).AsUnitVector;
+            // This normalises each column of the linear part and sets the translation to zero. A zero
+            // column produces NaN through AsUnitVector.
+            Point3F Yi = new Point3F(m01,m11,m21).AsUnitVector;
+            Point3F Zi = new Point3F(m02,m12,m22).AsUnitVector;
 
-            m00 = Xi.X; m01 = Xi.Y; m02 = Xi.Z; m03 = 0;
-            m10 = Yi.X; m11 = Yi.Y; m12 = Yi.Z; m13 = 0;
-            m20 = Zi.X; m21 = Zi.Y; m22 = Zi.Z; m23 = 0;
+            m00 = Xi.X; m01 = Yi.X; m02 = Zi.X; m03 = 0;
+            m10 = Xi.Y; m11 = Yi.Y; m12 = Zi.Y; m13 = 0;
+            m20 = Xi.Z; m21 = Yi.Z; m22 = Zi.Z; m23 = 0;
         }
 
         /// <summary>
