@@ -115,13 +115,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
             if (IsEmpty(excludedRect)) return;
             if (Count == 0) return;
             int index = 0;
-            // Rotates through the list once: each of the original Count items is taken from the
-            // front and its remnants are appended. Count is re-read on each pass, so the number of
-            // passes follows the list's current length.
-            while (index++ < Count)
+            // Goes through a copy of the original items once, after emptying the list: each item's
+            // remnants are appended, so merges only involve pieces that are already processed.
+            RectangleF[] items = ToArray();
+            Clear();
+            while (index < items.Length)
             {
-                RectangleF rect = this[0];
-                RemoveAt(0);
+                RectangleF rect = items[index++];
                 if (!IsEmpty(IntersectionArea(rect, excludedRect)))// if areas intersect
                 {
                     // The arguments are swapped compared with AddRectWithoutOverlap: here the
