@@ -107,9 +107,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
         {
             if (IsEmpty(excludedRect)) return;
             int index = 0;
+            int count = Count;
             // One pass over the list as it stood: each entry is taken from the front, and it or
             // its remnants are appended to the end.
-            while (index++ < Count)
+            while (index++ < count)
             {
                 Rectangle rect = this[0];
                 RemoveAt(0);
