@@ -120,9 +120,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		/// <returns>A clone of the <code>HashMap</code>.</returns>
 		public override Object Clone()
 		{
-			// Shallow: the clone shares keyList with this map, so order changes in one show in the
-			// other.
-			HashMap clone = (HashMap) this.MemberwiseClone();
+			// Shallow: the clone gets its own table and key list in the same order; keys and
+			// values themselves are shared.
+			HashMap clone = new HashMap();
+			for (int count = this.keyList.Count, index = 0; index < count; index++)
+			{
+				Object key = this.keyList[index];
+				clone[key] = this[key];
+			}
 			return clone;
 		}
 
