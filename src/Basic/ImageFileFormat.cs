@@ -111,7 +111,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 						string s;
 						try
 						{
-							s = conn.GetResponse().Headers.Get( "Content-Type" );
+							using (WebResponse response = conn.GetResponse())
+							{
+								s = response.Headers.Get( "Content-Type" );
+							}
 						}
 						catch (ArgumentNullException)
 						{
