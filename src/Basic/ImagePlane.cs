@@ -421,6 +421,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 				// Axis lengths after the transform scale the cell sizes.
 				cellWidth *= axisX.Size;
 				cellHeight *= axisY.Size;
+				axisX = axisX.AsUnitVector;
+				axisY = axisY.AsUnitVector;
 			}
 		}
 
