@@ -111,9 +111,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Layout
                 // This width is overwritten below; only the gap part of the height is kept from
                 // here.
                 Size result = new Size(0, (gapHeightCount + 1) * GapY);
-                // One gap for each pair of side controls, e.g. east plus west gives one GapX
-                // between them and the center.
-                int width = Math.Max(gapWidthCount - 1, 0) * GapX;
+                // One gap for each side control, e.g. east plus west gives two GapX, each
+                // between a side control and the center.
+                int width = gapWidthCount * GapX;
                 int height = 0;
                 if (centerControl != null)
                 {
