@@ -65,8 +65,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Layout
         {
             get
             {
-                // All children stacked in one column: heights are summed, but no gaps are added
-                // between them.
+                // All children stacked in one column: heights are summed, with one gap added
+                // between each pair of neighbours.
                 Size result = new Size(2 * GapX, 2 * GapY);
                 Control.ControlCollection collection = Target.Controls;
                 foreach (Control control in collection)
@@ -81,6 +81,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Layout
                         result.Height += control.Height;
                         result.Width = Math.Max(result.Width, control.Width + 2 * GapX);
                     }
+                }
+                if (collection.Count > 1)
+                {
+                    result.Height += GapY * (collection.Count - 1);
                 }
                 return result;
             }
