@@ -367,7 +367,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 			if(array1 == null || array1.Length == 0 || array2 == null || array2.Length == 0)
 			{
 				// If either array is empty or null, the other array is returned as is, not a copy.
-				return array1 == null ? array2 : array1;
+				return (array1 == null || array1.Length == 0) ? array2 : array1;
 			}
 			Array resultArray;
 			Type elementType = array1.GetType();
@@ -600,7 +600,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 		private delegate void CopyDelegate(IntPtr src, IntPtr dst,
 			long nrBytes);
 
-		[DllImport("Kernel32.dll", SetLastError = false)]
+		[DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory", SetLastError = false)]
 		[SuppressUnmanagedCodeSecurity]
 		private static extern unsafe void MoveMemory(void* dst,void* src, int nrBytes);
 
