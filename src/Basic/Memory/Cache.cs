@@ -340,7 +340,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 			bool result;
 			lock(cache)
 			{
-				result = ob != null && cache.ContainsKey(ob);
+				result = ob != null && FindKeyFor(ob) != null;
 			}
 			return result;
 		}
