@@ -23,7 +23,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Memory
 		  {
 			// Disabling empties the registry at once, so stale entries do not survive a later
 			// re-enable.
-			Garbage.Purge(true);
+			Garbage.Flush();
 		  }
 		}
 	  }
