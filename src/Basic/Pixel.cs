@@ -282,8 +282,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
             if(this.IsGray())
             {
                 // BlueMask will enclose all other masks in GRAY
-                // So that number of shifts are less
-                return new Pixel(this.pixelValue + (blueMask >> 1), this.blueMask); 
+                // So it alone bounds the reversed value
+                return new Pixel(~this.pixelValue & this.blueMask, this.blueMask); 
             }
             else
             {
