@@ -291,9 +291,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
                     dstPixels = (byte[])ArrayFactory.Create(typeof(byte), srcData.Length/3);
                     
                     // Starting at the channel offset and stepping by 3 reads one byte per RGB
-                    // triple. If the length is not a multiple of 3, the loop can reach index
-                    // dstPixels.Length and throw for GREEN or BLUE.
-                    for(int i = colorOffset, j = 0; i < srcData.Length; i += 3)
+                    // triple. The loop is bounded by the output length, so a partial trailing
+                    // triple is never read.
+                    for(int i = colorOffset, j = 0; j < dstPixels.Length; i += 3)
                     {
                         dstPixels[j] = srcData[i];
                         j++;
@@ -383,8 +383,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
                 }
 
                 byte[] dstData = (byte[])dstPixels;
-                // j counts pixels, so colorComponent needs one byte per RGB triple.
-                for (int i = colorOffset, j = 0, mi = dstData.Length; i < mi; i += 3, ++j)
+                // j counts whole RGB triples, so colorComponent needs one byte per triple.
+                for (int i = colorOffset, j = 0, mi = dstData.Length / 3 * 3; i < mi; i += 3, ++j)
                 {
                     dstData[i] = colorComponent[j];
                 }
@@ -595,7 +595,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
             uint[] dstPixels = (uint[])ArrayFactory.Create(typeof(uint), bgraPixels.Length/4);
 			// Trailing bytes that do not fill a whole uint are dropped by the division above.
 			// BlockCopy with the full length would then overrun dstPixels.
-			Buffer.BlockCopy(bgraPixels, 0, dstPixels, 0, bgraPixels.Length);
+			Buffer.BlockCopy(bgraPixels, 0, dstPixels, 0, dstPixels.Length * 4);
 	
 			return dstPixels;
 		}
