@@ -72,6 +72,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
                 {
                     JLog.Error = ex;
                     ResetAll();
+                    adapterConfiguration = null;
                     SetAdapterConfig(value);
                 }
             }
@@ -109,9 +110,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
                     foreach (int j in group)
                     {
                         // Every index in the group is used to index adapterConfiguration. A group
-                        // member beyond the configuration length would throw
-                        // IndexOutOfRangeException here.
-                        if ((!adapterConfiguration[j].Enabled) || (!adapterConfiguration[j].IsFullScreen))
+                        // member beyond the configuration length makes the group not full screen.
+                        if ((j >= adapterConfiguration.Length) || (!adapterConfiguration[j].Enabled) || (!adapterConfiguration[j].IsFullScreen))
                         {
                             fullScreenGroup = false;
                         }
@@ -649,8 +649,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
             {
                 JLog.Info = "OutOfVideoMemoryException. Nr of swapChains = " + swapChains.Count;
                 // On out-of-video-memory, every swap chain and cached GPU resource is freed before
-                // one more attempt. A second failure propagates.
-                ReleaseAllResources();
+                // one more attempt. A second failure propagates. The caller's lock on swapChains is
+                // let go meanwhile, because the dxThread takes it to dispose the swap chains.
+                System.Threading.Monitor.Exit(swapChains);
+                try
+                {
+                    ReleaseAllResources();
+                }
+                finally
+                {
+                    System.Threading.Monitor.Enter(swapChains);
+                }
                 GpuResourceManager.GetConfigInstance().PurgeAllResources();
                 return new SwapChain(Device, presentParameter);
             }
