@@ -93,7 +93,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
 			// release hook set.
 			effect = Utils.CreateInstance(effectType) as DxEffect;
 			((DxEffect)effect).Init(dxDevice, stream);
-			CacheEffect(dxDevice, userType, effect);
+			DxEffect cached;
+			lock(effectCache) {
+				cached = GetEffectFromCache(dxDevice, userType);
+				if (cached == null)
+					CacheEffect(dxDevice, userType, effect);
+			}
+
+			if (cached != null) {
+				effect.Dispose();
+				return cached;
+			}
 
 			return effect;
 		}
