@@ -91,6 +91,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
 				// GetSurfaceLevel hands back a new surface reference, which must be released once
 				// the text is drawn.
 				textureSurface.Dispose();
+				currentSurface.Dispose();
 			} else {
 				JLog.Error = "This cannot work!!!!!!";
 			}
