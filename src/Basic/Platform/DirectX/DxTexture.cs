@@ -1066,9 +1066,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
                     format = Format.A8R8G8B8;
                 }
 
-                // The staging texture has the full texture size. The same srcRect and dstPosition
-                // are applied to it and then to the device copy, so the pixels land at dstPosition
-                // in both steps.
+                // The staging texture has the full texture size. The pixels are staged at
+                // dstPosition, and the device copy reads them from there, so they land at
+                // dstPosition in both steps.
                 DxTexture dxTexture = new DxTexture(NodeId, Usage.Dynamic, Pool.SystemMemory, format, this.Width, this.Height);
 
                 dxTexture.CopyPixels(pixels, imageType, srcPitch, srcRect, dstPosition);
@@ -1079,7 +1079,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
                 // its contents.
                 dxTexture.CopyTo(
                     dst,
-                    srcRect, dstPosition,
+                    new Rectangle(dstPosition, srcRect.Size), dstPosition,
                     Color.Empty
                     );
 
@@ -1225,7 +1225,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
             {
                 int pitch;
 
-                this.graphicsStream = Open(out pitch);
+                this.graphicsStream = Open(initialPaint && this.usage == Usage.Dynamic, out pitch);
 
                 // The buffer covers Height x pitch bytes, so the bitmap keeps the texture's row
                 // stride and no repacking is needed.
@@ -1724,7 +1724,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
                 }
 
                 int pitch;
-                GraphicsStream graphicsStream = Open(out pitch);
+                GraphicsStream graphicsStream = Open(false, out pitch);
 
                 if (!this.locked)
                 {
