@@ -220,7 +220,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
 
 		[DllImport(ippcoreLibName, EntryPoint = @"ippGetStatusString")]
 		[SuppressUnmanagedCodeSecurity]
-		public static extern string ippGetStatusString(IppStatus st);
+		private static extern IntPtr ippGetStatusStringPtr(IppStatus st);
+
+		public static string ippGetStatusString(IppStatus st)
+		{
+			return Marshal.PtrToStringAnsi(ippGetStatusStringPtr(st));
+		}
 
 		[DllImport(ippcoreLibName, EntryPoint = @"ippSetNumThreads")]
 		[SuppressUnmanagedCodeSecurity]
@@ -1262,10 +1267,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
 										// therefore starts i * Width * Height bytes after the base
 										// address.
 										srcPlane[i] = ((int)(srcPix)) + i * srcSize.Width * srcSize.Height;
-										// Destination planes are spaced by the clipped destination
+										// Destination planes are spaced by the full destination
 										// area, and each plane is advanced by the same pixel
 										// offset.
-										dstPlane[i] = ((int)(dstPix)) + i * clippedDstRect.Width * clippedDstRect.Height + dstPixOffset;
+										dstPlane[i] = ((int)(dstPix)) + i * dstSize.Width * dstSize.Height + dstPixOffset;
 									}
 
 									// The P3R call receives an array of three plane addresses
