@@ -39,7 +39,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
         /// Combines the source with the destination using bitwise OR instead of overwriting it as
         /// SRCCOPY does.
         /// </summary>
-        public const int SRCPAINT = 0xfb0a09;
+        public const int SRCPAINT = 0xee0086;
         /// <summary>
         /// Indexes for GetDeviceCaps; the SIZE values are in millimetres and the RES values are in
         /// pixels.
