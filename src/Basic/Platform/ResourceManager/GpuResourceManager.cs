@@ -885,6 +885,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManage
                     {
                         // Index 0 is the oldest key, so eviction is oldest-first until random mode
                         // starts.
+                        if (this.keyList.Count == 0)
+                        {
+                            break;
+                        }
+
                         int purgeIndex = 0;
                         if (this.randomPurgeStrategy)
                         {
