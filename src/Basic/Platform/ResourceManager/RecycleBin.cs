@@ -42,7 +42,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManage
                 {
                     // Resizing disposes every cached texture first, so changing the size empties
                     // the bin; setting the same size keeps it.
-                    if (Size != value)
+                    if (recycleBin == null || Size != value)
                     {
                         CleanUp();
                         recycleBin = new RecycleItem[value];
@@ -115,9 +115,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManage
 
         internal void CleanUp()
         {
-            // Locks on this and then on lockObject; the Size setter calls this while already
+            // Locks on lockObject; the Size setter calls this while already
             // holding lockObject, which is reentrant for the same thread.
-            lock (this)
+            lock (this.lockObject)
             {
                 if (this.recycleBin == null)
                     return;
