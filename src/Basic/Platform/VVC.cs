@@ -2467,12 +2467,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
         }
 
         /// <summary>
-        /// The returned string is converted from a null-terminated ANSI string by the marshaller.
+        /// The returned string is copied from a null-terminated ANSI string, which is not freed here.
         /// </summary>
         [DllImport(VvcDll, EntryPoint = "VVC_StatusMessage")]
         [SuppressUnmanagedCodeSecurity]
-        [return: MarshalAs(UnmanagedType.LPStr)]
-        public static extern string StatusMessage(VVC.ReturnStatus status);
+        private static extern IntPtr StatusMessageNative(VVC.ReturnStatus status);
+
+        public static string StatusMessage(VVC.ReturnStatus status)
+        {
+            return Marshal.PtrToStringAnsi(StatusMessageNative(status));
+        }
 
         #endregion
 
@@ -2662,12 +2666,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
         public static extern ReturnStatus ObjectClass(VvcId id, out Class cls);
 
         /// <summary>
-        /// The name is returned as a string converted from ANSI.
+        /// The name is returned as a string copied from ANSI. The native string is not freed here.
         /// </summary>
         [DllImport(VvcDll, EntryPoint = "VVC_ObjectClassName")]
         [SuppressUnmanagedCodeSecurity]
-        [return: MarshalAs(UnmanagedType.LPStr)]
-        public static extern string ObjectClassName(VvcId id);
+        private static extern IntPtr ObjectClassNameNative(VvcId id);
+
+        public static string ObjectClassName(VvcId id)
+        {
+            return Marshal.PtrToStringAnsi(ObjectClassNameNative(id));
+        }
 
         #endregion
 
