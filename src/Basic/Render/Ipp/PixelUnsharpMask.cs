@@ -336,9 +336,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render.Ipp
 
                         // Subtract convolution from original data.
                         IppWrapper.ippiSub_32f_C1IR(
-                            pCopyRect, srcRect.Width * 4,
-                            pBlurArrayWithOffset, srcRect.Width * 4,
-                            dstRoiSize);
+                            pSrc32s, srcRect.Width * 4,
+                            pBlurArray, srcRect.Width * 4,
+                            new IppiSize(srcRect.Size));
 
                         // Scaling factor.
                         IppWrapper.ippiMulC_32f_C1IR(
