@@ -172,9 +172,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 
             Int32 sourceIndex = srcRect.Y * srcRowLength + srcRect.X;
             Int32 destIndex = dstPos.Y * dstRowLength + dstPos.X;
-            // Keeps the low srcPixelDepth bits; e.g. depth 12 gives 0xFFF. A depth of 32 shifts by
-            // 0 and gives a mask of 0.
-            uint pixelMask = ((1u << srcPixelDepth)) - 1;
+            // Keeps the low srcPixelDepth bits; e.g. depth 12 gives 0xFFF. A depth of 32 keeps
+            // all bits.
+            uint pixelMask = srcPixelDepth >= 32 ? uint.MaxValue : ((1u << srcPixelDepth)) - 1;
 
             for (int y = srcRect.Y; y < srcRect.Y + srcRect.Height; y++)
             {
@@ -220,7 +220,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             Int32 sourceIndex = srcRect.Y * srcRowLength + srcRect.X;
             Int32 destIndex = dstPos.Y * dstRowLength + dstPos.X;
             // Same mask as in AddSubMt; e.g. depth 10 gives 0x3FF.
-            uint pixelMask = ((1u << srcPixelDepth)) - 1;
+            uint pixelMask = srcPixelDepth >= 32 ? uint.MaxValue : ((1u << srcPixelDepth)) - 1;
 
             for (int y = srcRect.Y; y < srcRect.Y + srcRect.Height; y++)
             {
