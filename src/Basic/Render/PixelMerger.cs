@@ -130,11 +130,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 				// after the RGB branch.
 				if (underImageType == ImageType.ByteGray)
 				{
-                    Blend8((byte*)superPixels, superExtent, srcRect, (byte*)underPixels, underExtent, (byte*)dstPixels, dstExtent, dstPos, alpha);
+                    Blend8((byte*)superPixels, superExtent, srcRect, (byte*)underPixels, underExtent, (byte*)dstPixels, dstExtent, dstPos, float.IsNaN(alpha) ? 1f : alpha);
 				}
 				if (underImageType == ImageType.ShortGray)
 				{
-                    Blend16((ushort*)superPixels, superExtent, srcRect, (ushort*)underPixels, underExtent, (ushort*)dstPixels, dstExtent, dstPos, alpha);
+                    Blend16((ushort*)superPixels, superExtent, srcRect, (ushort*)underPixels, underExtent, (ushort*)dstPixels, dstExtent, dstPos, float.IsNaN(alpha) ? 1f : alpha);
 				}
 			}
 		}

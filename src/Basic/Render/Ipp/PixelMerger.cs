@@ -78,13 +78,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render.Ipp
             {
                 // Grey merges take the constant alpha only; the colour key is not passed on.
                 IppWrapper.Merge8((byte*)superPixels, superSize, srcRect.Location, (byte*)underPixels, underSize, srcRect.Location,
-                                  (byte*)dstPixels, dstSize, dstPos, srcRect.Size, alpha);
+                                  (byte*)dstPixels, dstSize, dstPos, srcRect.Size, float.IsNaN(alpha) ? 1f : alpha);
                 return true;
             }
             else if (underImageType == ImageType.ShortGray)
             {
                 IppWrapper.Merge16((ushort*)superPixels, superSize, srcRect.Location, (ushort*)underPixels, underSize, srcRect.Location,
-                                   (ushort*)dstPixels, dstSize, dstPos, srcRect.Size, alpha);
+                                   (ushort*)dstPixels, dstSize, dstPos, srcRect.Size, float.IsNaN(alpha) ? 1f : alpha);
                 return true;
             }
             return false;
