@@ -114,7 +114,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render {
             }
             // When the destination cuts off part of the image, the trimmed amounts must be mapped
             // back to source edges, which differ per orientation.
-            if (ClipUtil.IsClippedPartial(dstRect, dstExtent)) { // destination clipping
+            if (ClipUtil.IsClippedPartial(dstRect, preClampedDestRect.Size)) { // destination clipping
                 // dStartA is how much was trimmed from the left/top of the destination (zero or
                 // positive).
                 Point dStartA = new Point(
