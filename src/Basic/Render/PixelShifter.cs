@@ -66,7 +66,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render {
 
             // Third, copy.
             if (srcShiftXFrac == 0 && srcShiftYFrac == 0) {                
-                PixelCopier.Copy(imageType, srcPixels, srcExtent, dstRegion, dstPixels, dstExtent, dstPos) ;
+                PixelCopier.Copy(imageType, srcPixels, srcExtent, srcRect, dstPixels, dstExtent, dstPos) ;
                 imageDataRect = new Rectangle(dstPos, dstRegion.Size);
             }
             else {
