@@ -356,10 +356,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 			float gain = 1.0f - landmark;
 			while (dstStart < dstStop)
 			{
-				// The uint subtraction wraps before the float conversion, so add < sub gives a
-				// large index that clamps to the last LUT entry rather than to 0.
+				// The difference is taken as long before the float conversion, so add < sub gives
+				// a negative index that clamps to entry 0 like the other overloads.
 				value = (int)(LookUpPixel(gainLut, 
-						(float)(add[srcStart]-sub[srcStart])*rescale+OFFSET)*gain
+						(float)((long)add[srcStart]-sub[srcStart])*rescale+OFFSET)*gain
 						+(float)(image[srcStart]*landmark));
 				dst[dstStart]=(uint)(value<0?0:value>MAX?(int)MAX:value);
 				srcStart++;dstStart++;
