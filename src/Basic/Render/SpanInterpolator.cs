@@ -476,7 +476,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstEnd,
             int logDepth)
         {
-            uint mask = (uint) ((1 << logDepth) - 1);
+            uint mask = (uint) ((1UL << logDepth) - 1);
             int spanIndex = 0;
 
             while (dstBegin < dstEnd)
@@ -911,7 +911,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
         public static void Cubic32(uint[] src, float[] dst, int srcBegin, short[] srcOffsets, SpanCubicCoefficients[] srcCoeffs, 
             int dstBegin, int dstEnd, int logDepth)
         {
-            uint mask = (uint)((1 << logDepth) - 1);
+            uint mask = (uint)((1UL << logDepth) - 1);
             int spanIndex = 0;
             while (dstBegin < dstEnd)
             {
@@ -1481,7 +1481,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstEnd,
             int logDepth)
         {
-            uint mask = (uint) ((1 << logDepth) - 1);
+            uint mask = (uint) ((1UL << logDepth) - 1);
             int spanIndex = 0;
             while (dstBegin < dstEnd)
             {
