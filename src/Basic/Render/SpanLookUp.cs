@@ -1557,9 +1557,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
                 while (srcBegin < srcEnd)
                 {
                     xxx = src[srcBegin++] & pixelMask;
-                    // Pass-through forces the top byte to 0xFF and leaves the channel order as
-                    // stored.
-                    dst[dstBegin++] = 0xFF000000 | xxx;
+                    // Pass-through forces the top byte to 0xFF and swaps the outer colour
+                    // bytes.
+                    dst[dstBegin++] = 0xFF000000 | ((xxx >> 16) & 0x000000FF) | (xxx & 0x0000FF00) | ((xxx << 16) & 0x00FF0000);
                 }
             }
         }
