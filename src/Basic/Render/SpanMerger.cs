@@ -903,11 +903,31 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
 
 
         /// <summary>
-        /// This passes the source words on unchanged, so the channel order is not swapped.
+        /// Stencil values go through the XRGB path. Only the plain copy below swaps the channel
+        /// order.
         /// </summary>
         protected internal static void StencilXBGRToXRGB(uint[] src, int srcBegin, int srcEnd, int srcDepth, uint[] dst, int dstBegin, int dstDepth, AbstractPixel stencilValue)
         {
-            StencilXRGB(src, srcBegin, srcEnd, srcDepth, dst, dstBegin, dstDepth, stencilValue);
+            if (stencilValue != null)
+            {
+                StencilXRGB(src, srcBegin, srcEnd, srcDepth, dst, dstBegin, dstDepth, stencilValue);
+            }
+            else
+            {
+                uint sMask = (uint) ((1 << srcDepth) - 1);
+                uint dMask = (uint) ((1 << dstDepth) - 1);
+
+                while (srcBegin < srcEnd)
+                {
+                    uint sv = src[srcBegin++] & sMask;
+                    if (sv != 0)
+                    {
+                        uint rgb = ((sv & 0xFF) << 16) | (sv & 0xFF00) | ((sv >> 16) & 0xFF);
+                        dst[dstBegin] = 0xFF000000 | (rgb & dMask);
+                    }
+                    dstBegin++;
+                }
+            }
         }
 
 
