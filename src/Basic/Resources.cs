@@ -198,7 +198,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		{
 			string s = ConfigurationManager.AppSettings["Resources.scaleFactor"];
 			if (s != null)
-				scaleFactor = (float)double.Parse(s);
+				scaleFactor = (float)double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		#endregion Methods
