@@ -90,7 +90,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic {
 
 		public static bool ContainsSelected(Type c)
 		{
-			return Cache.ContainsKey(selectObjectKey);
+			return Cache.ContainsKey(selectObjectKey) && c.IsInstanceOfType(Cache.Get(selectObjectKey));
 		}
 
 	}
