@@ -155,9 +155,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
         /// <returns></returns>
         public static string ReplaceAll(string str, string oldSubString, string newSubString)
         {
-            // Searches again from the start after each replacement. A newSubString that contains
-            // oldSubString, or an empty oldSubString, never ends the loop.
-            for (int index = str.IndexOf(oldSubString); (index > -1); index = str.IndexOf(oldSubString))
+            // Searches again just after each inserted replacement. An empty oldSubString never
+            // ends the loop.
+            for (int index = str.IndexOf(oldSubString); (index > -1); index = str.IndexOf(oldSubString, index + (newSubString != null ? newSubString.Length : 0)))
             {
                 string temp1 = str.Substring(0,index);
                 string temp2 = str.Substring(index + oldSubString.Length,str.Length - (index + oldSubString.Length));
