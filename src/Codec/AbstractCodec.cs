@@ -292,9 +292,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		/// <see cref="WriteDicomStream(int, Stream)"/>
 		public virtual void WriteDicomStream(Stream output)
 		{
-			// The all-frames overload sends frame 0, so a subclass that only overrides the
-			// single-frame form gets just that frame.
-			WriteDicomStream(0, output);
+			// The all-frames overload sends frame -1, which the frame overload treats as all frames.
+			WriteDicomStream(-1, output);
 		}
 
 		/// <summary>
