@@ -85,8 +85,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 				{
 					throw new IOException("Cannot read pixels "+Utils.Id(source));
 				}
-				// Only 8-bit colour is repacked; 16-bit colour reaches the threshold loop as it
-				// is.
+				// 8-bit colour is repacked; 16-bit colour is reduced to one averaged sample per
+				// pixel.
 				if (bitsAllocated == 8 && samplesPerPixel > 1) 
 				{ //convert to packed index pixels
 					if (((ICodec)source).BandInterleaved) 
@@ -98,6 +98,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 						pixels = PixelUtils.ConvertPixelInterleavedToPacked((byte[])pixels);
 					}
 
+				}
+				else if (samplesPerPixel > 1 && pixels is UInt16[]) 
+				{
+					pixels = AverageSamples((UInt16[])pixels, samplesPerPixel, ((ICodec)source).BandInterleaved);
 				}
 			}
 			else 
@@ -158,6 +162,22 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 			byte[] bits = overlay.Bits;
 			// Writes the raw overlay bytes only, with no header in front.
 			output.Write(bits, 0, bits.Length);
+		}
+
+		private static UInt16[] AverageSamples(UInt16[] src, int samplesPerPixel, bool bandInterleaved)
+		{
+			int n = src.Length / samplesPerPixel;
+			UInt16[] dst = new UInt16[n];
+			for (int i = 0; i < n; i++) 
+			{
+				int sum = 0;
+				for (int s = 0; s < samplesPerPixel; s++) 
+				{
+					sum += bandInterleaved ? src[s * n + i] : src[i * samplesPerPixel + s];
+				}
+				dst[i] = (UInt16)(sum / samplesPerPixel);
+			}
+			return dst;
 		}
 
 	}
