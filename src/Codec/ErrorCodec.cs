@@ -225,18 +225,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		/// <returns>obj.Equals()</returns>
 		public override bool Equals(object obj)
 		{
-			// Matches only ErrorCodecs with equal URLs, while the inherited hash differs per
-			// instance.
+			// Matches only ErrorCodecs with equal URLs; the hash is derived from the URL as well.
 			return obj is ErrorCodec && Compare.Equals(url, ((ErrorCodec) obj).URL);
 		}
 
 		/// <summary>
-		/// Returns the hashcode of the base implementation.
+		/// Returns the hashcode of the URL.
 		/// </summary>
 		/// <returns>n structural implementation defined.</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return url == null ? 0 : url.GetHashCode();
 		}
 	}
 }
