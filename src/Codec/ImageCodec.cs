@@ -460,20 +460,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		}
 
 		/// <summary>
-		/// Frees the cached image only, so a Bitmap given as the resource stays with its owner.
+		/// Drops the cached image only, so a Bitmap given as the resource stays with its owner.
 		/// Safe to call more than once.
 		/// </summary>
 		private void Dispose(bool disposing)
 		{
 			if (!IsDisposed) 
 			{
-				// Running from the finalizer still uses the shared cache, so the image is removed
-				// for all users of that key.
-				Image image=(Image)Trash.Remove(ImageTrashKey);
-				if (image != null) 
-				{
-					image.Dispose();
-				}
+				// The image is only dropped from the shared cache and not disposed, as other
+				// codecs of the same file may still use it.
+				Trash.Remove(ImageTrashKey);
 				if (disposing)
 				{
 					GC.SuppressFinalize(this);
