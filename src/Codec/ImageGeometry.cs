@@ -234,9 +234,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		/// <see cref="System.Object.GetHashCode()"/>
 		public override int GetHashCode()
 		{
-			// Equals compares values but the hash is the object's identity, so equal geometries
-			// usually hash differently.
-			return base.GetHashCode();
+			// Hashes only the exactly compared fields, so equal geometries hash alike.
+			return size.GetHashCode() ^ (bitsAllocated << 8) ^ (bitsStored << 16) ^ (signed ? 1 : 0);
 		}
 
 	}
