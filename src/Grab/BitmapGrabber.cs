@@ -111,9 +111,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Grab
 			{
 				bytes[i]=(byte)(ColorGray.ToGray(pixels[i]).Value>>shift);
 			}
-			// Hands the grabbed array back to the factory while the cached grabber may still
-			// return it on a later call.
+			// Hands the grabbed array back to the factory and drops the cached grabber, so a later
+			// call grabs a fresh array.
 			ArrayFactory.ReUse(pixels);
+			pixelGrabberReference = null;
 			return bytes;
 		}
 
@@ -140,6 +141,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Grab
 				shorts[i]=(UInt16)(ColorGray.ToGray(pixels[i]).Value<<shift);
 			}
 			ArrayFactory.ReUse(pixels);
+			pixelGrabberReference = null;
 			return shorts;
 		}
 	}
