@@ -83,6 +83,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Interact
 		public override void Stop()
 		{
 			trafo = null;
+			imagePickPoint = Util2D.NaNPointF;
 			base.Stop();
 		}
 	}
