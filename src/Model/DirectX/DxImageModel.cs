@@ -56,11 +56,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.DirectX
       {
         return null;
       }
-      // Cell height is passed where the other constructors take cell width, so the two directions
-      // of conversion carry different values.
+      // Cell width is passed as the other constructors take it, so the two directions
+      // of conversion carry the same values.
       IPixMap pixMap =
         new Pixmap.PixMap(imageModel.Size.Width, imageModel.Size.Height, imageModel.BitsStored, imageModel.BitsAllocated,
-                  imageModel.NrOfSamples, imageModel.SampleMode, imageModel.CellHeight, imageModel.CellSizeRatio,
+                  imageModel.NrOfSamples, imageModel.SampleMode, imageModel.CellWidth, imageModel.CellSizeRatio,
                   imageModel.GrabPixels);
 
       var dxModel = new ImageModel();
