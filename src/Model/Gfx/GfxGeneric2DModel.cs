@@ -459,10 +459,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Gfx
                 float distFromProjected = (float)Math.Sqrt(dX * dX + dY * dY);
                 float size = segment.Size;
                 // When the nearest vertex is further from the projection than the segment is long,
-                // 0 is returned instead of a ratio above 1.
+                // the ratio is above 1.
                 if (size < distFromProjected)
                 {
-                    result = 0;
+                    result = distFromProjected / size;
                 }
                 else
                 {
