@@ -476,6 +476,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 			// 3 samples, 24 bits stored in 32 allocated, unit cell size.
 			pixmap = new Pixmap.PixMap(size.Width, size.Height, 24, 32, 3, Constants.SampleMode.Packed,
 				1.0f, 1.0f, new Grab.BitmapGrabber(bitmap, PixelFormat.Format32bppPArgb).Pixels);
+			imageType = Constants.ImageType.IntRGB;
 		}
 		
 		protected internal virtual Bitmap CreateBitmap(System.Windows.Forms.Control component) {

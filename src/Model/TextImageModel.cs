@@ -44,6 +44,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
             // The pixmap takes its size from the generated bitmap rather than from the width and
             // height that were requested.
             pixmap = new PixMap(bitmap.Width, bitmap.Height, 24, 32, 3, SampleMode.Packed, 1f, 1f, grabber.Pixels);
+            imageType = ImageType.IntRGB;
         }
     }
 }
