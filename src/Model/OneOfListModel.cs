@@ -64,6 +64,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
     {
       // Clamped before the removal against the count it will have after; with one item Bound gets
       // an upper limit of -1.
+      if (index < selectedIndex)
+      {
+        selectedIndex--;
+      }
       selectedIndex = Utils.Bound(0, selectedIndex, Count - 2);
       base.RemoveAt(index);
     }
