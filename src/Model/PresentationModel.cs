@@ -600,17 +600,31 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
             clone.accessCount = 0;
             clone.delayedDispose = false;
 
+            // The shared references are dropped so the setters below do not dispose this model's
+            // submodels.
+            clone.transformation = null;
+            clone.lut = null;
+            clone.modalityLut = null;
+            clone.filter = null;
+            clone.mixing = null;
+            clone.gfx = null;
+            clone.shutters = null;
+            clone.blending = null;
+            clone.scene = null;
+
             //Recursive work on individual submodels
             if (transformation!= null)
             {
-                // Going through the setter replaces the shared reference. Because the clone has
-                // the shared old instance, the setter unsubscribes and disposes it, and that
-                // instance is the one this model still uses.
+                // Going through the setter subscribes the clone to its own copy of the submodel.
                 clone.Transformation = (ITransformationModel)transformation.DeepClone();
             }
             if (lut!= null)
             {
                 clone.Lut = (ILutModel)lut.DeepClone();
+            }
+            if (modalityLut != null)
+            {
+                clone.ModalityLut = (IModalityLutModel)modalityLut.DeepClone();
             }
             if (filter!= null)
             {
