@@ -227,7 +227,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Scene
 
 		/// <summary>
 		/// Only frame and cone geometries get axes, thickness and origin. Any other geometry leaves
-		/// those at the ImagePlane defaults, while cell size and grid size are still copied.
+		/// those at the ImagePlane defaults, while cell size and grid size are still copied when
+		/// SceneResultGrid gives a grid.
 		/// </summary>
 		public virtual IImagePlane ImagePlane
 		{
@@ -237,6 +238,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model.Scene
 					return null;
 				ImagePlane imagePlane = new ImagePlane();
 				IGrid rootGrid = SceneResultGrid;
+				if (rootGrid == null)
+					return imagePlane;
 				imagePlane.CellWidth = rootGrid.CellWidth;
 				imagePlane.CellHeight = rootGrid.CellHeight;
 				imagePlane.Size = rootGrid.Size;
