@@ -33,8 +33,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
             }
             else if (source is Uri)
             {
-                // AbsolutePath keeps URI escaping, so a path with spaces arrives here as %20.
-                sourceFile = ((Uri)source).AbsolutePath;
+                // LocalPath removes URI escaping, so a path with spaces arrives here as written.
+                sourceFile = ((Uri)source).LocalPath;
             }
 
             Bitmap bitmap = new TextImageGenerator(sourceFile, new Size(width, height)).Bitmap;
