@@ -267,8 +267,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
       {
          get
          {
-            // This is width over height, and VolumeModel's setter throws.
-            return CellWidth / CellHeight;
+            // This is height over width, and VolumeModel's setter throws.
+            return CellHeight / CellWidth;
          }
          set
          {
