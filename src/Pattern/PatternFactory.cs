@@ -580,16 +580,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pattern
             }
 
             var doOffset = false;
-            // boxSize must be positive, or the loop never advances. Boxes at the right and bottom
-            // edges are clipped by DrawPixel's bounds check, except that DrawPixel checks only the
-            // flat offset, so a row clipped at the right wraps into the next row.
+            // boxSize must be positive, or the loop never advances. Boxes at the right edge are
+            // clipped to the last column, and boxes at the bottom edge are clipped by DrawPixel's
+            // bounds check.
             for (var y = 0; y < height; y += boxSize)
             {
                 var offset = doOffset ? boxSize : 0;
                 doOffset = !doOffset;
                 for (var x = offset; x < scan; x += boxSize*2)
                 {
-                    DrawFilledRect(maxValue, x, y, x + boxSize - 1, y + boxSize - 1, scan, pix);
+                    DrawFilledRect(maxValue, x, y, Math.Min(x + boxSize - 1, scan - 1), y + boxSize - 1, scan, pix);
                 }
             }
         }
