@@ -302,12 +302,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
             {
                 return null;
             }
-            using (MemoryStream memStream = new MemoryStream(bytes))
-            {
-                // GDI+ may read from the stream again after the image is created. The image is
-                // returned while the stream is disposed here.
-                return Image.FromStream(memStream);
-            }
+            // GDI+ may read from the stream again after the image is created, so the stream is
+            // left open for the lifetime of the image.
+            MemoryStream memStream = new MemoryStream(bytes);
+            return Image.FromStream(memStream);
         }
 
         #endregion //Image copy functions
