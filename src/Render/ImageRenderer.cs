@@ -457,14 +457,33 @@ public class ImageRenderer : PixMapProcessor, IBlit
 			Access();
 			Compose();
 			UInt16[] pixels = (UInt16[]) Pixels;
-			unsafe
+			Int32 width = requestedSize.Width;
+			Int32 height = requestedSize.Height;
+			bmp = new Bitmap(width, height, format);
+			BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, format);
+			try
 			{
-				fixed (UInt16* ptr = pixels)
+				unsafe
 				{
-					// The Bitmap wraps the pixel array's memory, which is pinned only inside this
-					// fixed block; the stride is two bytes per pixel.
-					bmp = new Bitmap(requestedSize.Width, requestedSize.Height, requestedSize.Width*2, format, new IntPtr(ptr));
+					fixed (UInt16* ptr = pixels)
+					{
+						// The Bitmap owns its memory; the pixel rows are copied in, two bytes per
+						// pixel, using the Bitmap's own stride.
+						for (Int32 y = 0; y < height; y++)
+						{
+							UInt16* src = ptr + y * width;
+							UInt16* dst = (UInt16*)((Byte*)data.Scan0 + y * data.Stride);
+							for (Int32 x = 0; x < width; x++)
+							{
+								dst[x] = src[x];
+							}
+						}
+					}
 				}
+			}
+			finally
+			{
+				bmp.UnlockBits(data);
 			}
 			DeAccess();
 		}
