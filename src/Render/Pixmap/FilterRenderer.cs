@@ -239,7 +239,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
 				{
 					byte[] array = PixelUtils.GetComponent(sd, pixmapOut.Pixels, imageType);
 
-					PixelUnsharpMask.Filter(imageType, 
+					PixelUnsharpMask.Filter(ImageType.ByteGray, 
 						filter.FilterType, filter.KernelSize, filter.Gain, 
 						filter.ConvolutionFactor, filter.Offset,
 
