@@ -184,7 +184,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
 					// Perpare the source rectangle from which to produce the
 					//	destination rectangle
 					RectangleF inMarginedRectF = new RectangleF(
-						(float)(inRoi.X - inMarginedRect.X+margin), (float)(inRoi.Y - inMarginedRect.Y+margin),
+						(float)(inRoi.X - inMarginedRect.X), (float)(inRoi.Y - inMarginedRect.Y),
 						(float)inRoi.Width, (float)inRoi.Height);
 					if (inMarginedRectF.Width>0 && inMarginedRectF.Height>0
 						&& inPixelArea.Width>0 && inPixelArea.Height>0)
