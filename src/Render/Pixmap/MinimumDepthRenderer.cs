@@ -62,11 +62,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
             {
                 if (HasGrayInput && minimumDepth != null)
                 {
-                    // The output type follows the required minimum only; an input deeper than the
-                    // minimum uses the pass-through path and keeps its own type.
-                    if (minimumDepth.Value <= 8)
+                    // An input deeper than the minimum uses the pass-through path and keeps its own
+                    // type; otherwise the output type follows the required minimum.
+                    if (minimumDepth.Value <= 8 || ImageTypeIn == ImageType.IntGray)
                     {
-                        ImageTypeOut = ImageType.ByteGray;
+                        ImageTypeOut = ImageTypeIn;
                     }
                     else
                     {
