@@ -632,6 +632,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
                 if (!Compare.Equals(this.grayDepth, parm))
                 {
                     grayDepth = (GrayPixelDepth)parm;
+                    ReleaseRasterScale();
                     Valid = false;
                 }
             }
