@@ -174,9 +174,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
                     }
                     if (accessGranted == false)
                     {
-                        // Recursive call releases the partial set, leaving an empty list, so a
-                        // request never renders with only some of its resources.
+                        // Recursive call releases the partial set, then the list is cleared to null,
+                        // so a request never renders with only some of its resources.
                         RenderableResources = null;
+                        renderableResources = null;
                     }
                 }
             }
