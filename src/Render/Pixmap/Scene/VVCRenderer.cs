@@ -454,6 +454,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.Scene
                                     highQualityRequest.Resolution = MaxResolution;
                                     highQualityRequest.Options = request.Options;
                                     highQualityRequest.RenderableResources = request.RenderableResources;
+                                    deferSignal = true;
                                 }
                             }
                             else if (renderStatus != ReturnStatus.Cancelled &&
