@@ -17,7 +17,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool {
     public class BitmapImageModel : ImageModel {
         /// <summary>
         /// Maps each Bitmap to the model that is currently active for it. The dictionary is static
-        /// and shared by every instance, but it is guarded only by per-instance locks.
+        /// and shared by every instance, and it is guarded by a lock on the dictionary itself.
         /// </summary>
         private static readonly Dictionary<Bitmap, BitmapImageModel> activeModels;
         private Bitmap bitmap;
@@ -94,7 +94,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool {
             BitmapImageModel model;
             // A null bitmap makes TryGetValue throw. An inactive model is not registered, so each
             // call returns a new instance until that model is activated.
-            activeModels.TryGetValue(aBitmap, out model);
+            lock (activeModels) {
+                activeModels.TryGetValue(aBitmap, out model);
+            }
             if (model != null) {
                 return model;
             }
@@ -120,7 +122,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool {
                 if (!IsActive()) {
                     // Only the first activation registers this model, replacing any earlier model
                     // registered for the same bitmap.
-                    activeModels[bitmap] = this;
+                    lock (activeModels) {
+                        activeModels[bitmap] = this;
+                    }
                 }
                 base.Activate();
             }
@@ -134,7 +138,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool {
                 base.DeActivate();
                 // The model is unregistered only when base.DeActivate leaves it inactive.
                 if (!IsActive()) {
-                    activeModels.Remove(bitmap);
+                    lock (activeModels) {
+                        activeModels.Remove(bitmap);
+                    }
                 }
             }
         }

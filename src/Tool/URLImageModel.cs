@@ -80,7 +80,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 			URLImageModel m;
 			// Throws ArgumentNullException... no: anUrl must not be null, since AbsolutePath is
 			// read before any check.
-			activeModels.TryGetValue(anUrl.AbsolutePath, out m);
+			lock (activeModels)
+			{
+				activeModels.TryGetValue(anUrl.AbsolutePath, out m);
+			}
 			if (m!=null)
 			{
 				return m;
@@ -105,7 +108,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 				{
 					// Registers before base.Activate so the map holds this instance from the first
 					// activation on.
-					activeModels[this.Image.AbsolutePath]=this;
+					lock (activeModels)
+					{
+						activeModels[this.Image.AbsolutePath]=this;
+					}
 				}
 				base.Activate();
 			}
@@ -119,7 +125,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 				// activations keep the entry.
 				if (!this.IsActive())
 				{
-					activeModels.Remove(this.Image.AbsolutePath);
+					lock (activeModels)
+					{
+						activeModels.Remove(this.Image.AbsolutePath);
+					}
 				}
 			}
 		}
