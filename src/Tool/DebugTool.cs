@@ -60,7 +60,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
         if (d2 == d) nr++;
       }
       if (nr > 1) JLog.Error = string.Format("Subscribed {0} times: {1} / {2}", 
-        nr, d.Target.GetType().Name, d.Method.Name);
+        nr, (d.Target != null ? d.Target.GetType() : d.Method.DeclaringType).Name, d.Method.Name);
     }
 
     private static void CheckDanglingSubscriptions(MulticastDelegate mcd)
@@ -90,7 +90,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
       foreach (Delegate d in delegates)
       {
         JLog.Info = string.Format("Subscription: {0} / {1}", 
-          d.Target.GetType().Name, d.Method.Name);
+          (d.Target != null ? d.Target.GetType() : d.Method.DeclaringType).Name, d.Method.Name);
       }
     }
     #endregion
