@@ -234,7 +234,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 
             if (!IsDisposed)
             {
-                DisposeSheet();
+                // The sheet is a control and is only released from Dispose, never from the
+                // finalizer thread.
+                if (disposing)
+                {
+                    DisposeSheet();
+                }
                 if (printDocument != null)
                 {
                     printDocument.Dispose();
