@@ -320,9 +320,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
 
                 if (control != null)
                 {
-                    // A control without a handle is not disposed even when owned; in every case
-                    // the reference is dropped.
-                    if (isControlOwner && control.IsHandleCreated)
+                    // A control without a handle is not disposed even when owned, nor is one from
+                    // the finalizer; in every case the reference is dropped.
+                    if (disposing && isControlOwner && control.IsHandleCreated)
                     {
                         try
                         {
