@@ -203,7 +203,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                     // are removed.
                     Control[] prev = this[typeof(GfxArea)];
                     foreach (GfxArea area in prev)
-                        area.ContrastedGraphics = value;
+                        if (area != null)
+                            area.ContrastedGraphics = value;
                 }
             }
         }
@@ -221,7 +222,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                     propertyManager.OutlinedGraphics = value;
                     Control[] prev = this[typeof(GfxArea)];
                     foreach (GfxArea area in prev)
-                        area.OutlinedGraphics = value;
+                        if (area != null)
+                            area.OutlinedGraphics = value;
                 }
             }
         }
@@ -239,7 +241,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                     propertyManager.SmoothenedGraphics = value;
                     Control[] prev = this[typeof(GfxArea)];
                     foreach (GfxArea area in prev)
-                        area.SmoothenedGraphics = value;
+                        if (area != null)
+                            area.SmoothenedGraphics = value;
                 }
             }
         }
@@ -654,6 +657,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
             // This is read before clusters is overwritten, because ClusterCount derives from
             // clusters and the loop has to reach the old, larger count too.
             int prevClusterCount = ClusterCount;
+            while (GetLayer(ImageAreaLevel + prevClusterCount) != null)
+                prevClusterCount++;
             // ClsuterNames are independent from the images and presentation length.
             clusters = clusterNames;
             
@@ -986,7 +991,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                 // marshalled through Invoke.
                 if (InvokeRequired)
                 {
-                    Invoke(new AreaCreator(CreateImageArea), new object[] { level });
+                    control = (Control)Invoke(new AreaCreator(CreateImageArea), new object[] { level });
                 }
                 else
                 {
@@ -1038,7 +1043,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
             {
                 if (InvokeRequired)
                 {
-                    Invoke(new AreaCreator(CreateGfxArea), new object[] { level });
+                    control = (Control)Invoke(new AreaCreator(CreateGfxArea), new object[] { level });
                 }
                 else
                 {
@@ -1086,7 +1091,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
             {
                 if (InvokeRequired)
                 {
-                    Invoke(new AreaCreator(CreateVVCGfxArea), new object[] { level });
+                    control = (Control)Invoke(new AreaCreator(CreateVVCGfxArea), new object[] { level });
                 }
                 else
                 {
@@ -1130,7 +1135,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
             {
                 if (InvokeRequired)
                 {
-                    Invoke(new AreaCreator(CreateShutterArea), new object[] { level });
+                    control = (Control)Invoke(new AreaCreator(CreateShutterArea), new object[] { level });
                 }
                 else
                 {
