@@ -103,13 +103,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                 }
             }
 
-            if (point.IsDefined)
+            Matrix3D displacementMatrix = imageArea != null ? GetMatrix(imageArea) : null;
+            if (point.IsDefined && displacementMatrix != null)
             {
                 // convert into table specific coordinates
-                Matrix3D abstractToPhysical = GetMatrix(imageArea).CreateInverse();
+                Matrix3D abstractToPhysical = displacementMatrix.CreateInverse();
                 // The displacement matrix maps into the abstract frame, so its inverse is applied;
-                // this relies on imageArea and its matrix being present whenever a point was
-                // found.
+                // without an image area or its matrix the point is returned unconverted.
                 point *= abstractToPhysical;
             }
 
