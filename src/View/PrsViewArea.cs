@@ -242,6 +242,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                     if (iCompose != null && !iCompose.IsComposed())
                     {
                         this.processedImage.DeAccess();
+                        this.processedImage.DeAccess();
                         this.processedImage = null;
 
                         ThreadPool.QueueUserWorkItem((object state) =>
