@@ -19,5 +19,19 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			Assert.Equal(7, model.Value);
 			Assert.Equal(new object[] { model }, senders.ToArray());
 		}
+
+		[Fact]
+		public void DeepCloneLeavesTheOriginalItsSubmodels()
+		{
+			PresentationModel model = new PresentationModel();
+			TransformationModel transformation = new TransformationModel();
+			model.Transformation = transformation;
+
+			PresentationModel clone = (PresentationModel)model.DeepClone();
+
+			Assert.False(transformation.IsDisposed);
+			Assert.Same(transformation, model.Transformation);
+			Assert.NotSame(transformation, clone.Transformation);
+		}
 	}
 }
