@@ -640,17 +640,17 @@ public static class Utils
     /// </summary>
     public static MethodInfo GetMethod(string methodName, object owner)
     {
-        MethodInfo yoy = null;
+        MethodInfo method = null;
 
         try
         {
-            yoy = owner.GetType().GetMethod(methodName);
+            method = owner.GetType().GetMethod(methodName);
         }
         catch
         {
         }
 
-        return yoy;
+        return method;
     }
 
     public static IList MakeList(object[] array)
