@@ -192,21 +192,21 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Viewer
 			// Rows are floor(sqrt(n+1)) and columns are rounded up so rows*cols >= n. For example
 			// n=5 gives 2 rows and 3 columns. n=0 gives 1 row and 0 columns, so no cells are made
 			// and all old areas are removed.
-			int ror=(int)Math.Sqrt(imagesCount+1);
-			int col=(imagesCount/ror);
-			if((col*ror)<imagesCount)
+			int rows=(int)Math.Sqrt(imagesCount+1);
+			int col=(imagesCount/rows);
+			if((col*rows)<imagesCount)
 			{
 				col++;
 			}
-			int max=ror*col;
+			int max=rows*col;
 			int oldCount=this.Grid.Controls.Count;
 			// Snapshot taken because removing controls below changes the collection while it is
 			// walked.
 			Control[] controls=new Control[oldCount];
 			this.Grid.Controls.CopyTo(controls, 0);		
-			if ((this.Grid.Rows!=ror) || (this.Grid.Columns!=col))
+			if ((this.Grid.Rows!=rows) || (this.Grid.Columns!=col))
 			{
-				this.Grid.Rows=ror;
+				this.Grid.Rows=rows;
 				this.Grid.Columns=col;
 			}
 			int imagesCounter;
