@@ -512,14 +512,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             dstBegin *= 3;
             if (xrgbLut != null)
             {
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
                     // Each table entry is split as 0x00RRGGBB into consecutive R, G, B bytes.
-                    xxx = xrgbLut[src[srcBegin++] & pixelMask];
-                    dst[dstBegin++] = (byte)((xxx >> 16) & 0xFF);
-                    dst[dstBegin++] = (byte)((xxx >> 8) & 0xFF);
-                    dst[dstBegin++] = (byte)(xxx & 0xFF);
+                    xrgb = xrgbLut[src[srcBegin++] & pixelMask];
+                    dst[dstBegin++] = (byte)((xrgb >> 16) & 0xFF);
+                    dst[dstBegin++] = (byte)((xrgb >> 8) & 0xFF);
+                    dst[dstBegin++] = (byte)(xrgb & 0xFF);
                 }
             }
             else
@@ -546,15 +546,15 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             ushort pixelMask = (ushort) ((1 << srcDepth) - 1);
             if (xrgbLut != null)
             {
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = xrgbLut[src[srcBegin++] & pixelMask];
+                    xrgb = xrgbLut[src[srcBegin++] & pixelMask];
                     // R, G and B go to dstBegin, dstBegin + bandOffset and dstBegin +
                     // 2*bandOffset.
-                    dst[dstBegin] = (byte)((xxx >> 16) & 0xFF);
-                    dst[dstBegin + bandOffset] = (byte)((xxx >> 8) & 0xFF);
-                    dst[dstBegin + bandOffset + bandOffset] = (byte)(xxx & 0xFF);
+                    dst[dstBegin] = (byte)((xrgb >> 16) & 0xFF);
+                    dst[dstBegin + bandOffset] = (byte)((xrgb >> 8) & 0xFF);
+                    dst[dstBegin + bandOffset + bandOffset] = (byte)(xrgb & 0xFF);
                     dstBegin++;
                 }
             }
@@ -771,14 +771,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             dstBegin *= 3;
             if (xrgbLut != null)
             {
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
                     // The entry is split as 0x00RRGGBB into R, G, B bytes.
-                    xxx = xrgbLut[src[srcBegin++] & pixelMask];
-                    dst[dstBegin++] = (byte)((xxx >> 16) & 0xFF);
-                    dst[dstBegin++] = (byte)((xxx >> 8) & 0xFF);
-                    dst[dstBegin++] = (byte)(xxx & 0xFF);
+                    xrgb = xrgbLut[src[srcBegin++] & pixelMask];
+                    dst[dstBegin++] = (byte)((xrgb >> 16) & 0xFF);
+                    dst[dstBegin++] = (byte)((xrgb >> 8) & 0xFF);
+                    dst[dstBegin++] = (byte)(xrgb & 0xFF);
                 }
             }
             else
@@ -1172,28 +1172,28 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             dstBegin *= 3; // nescessary because the first parameters beginPos and endPox are in a "virtual colorspace", which is not there in imagedata
             if (xrgbLut != null)
             {
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Each channel byte of the source indexes the table and takes the matching
                     // byte of the entry; the table therefore needs 256 entries.
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx >> 16) & 0xFF)] >> 16) & 0xFF); // R
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx >> 8) & 0xFF)] >> 8) & 0xFF);   // G
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx) & 0xFF)]) & 0xFF);            // B
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb >> 16) & 0xFF)] >> 16) & 0xFF); // R
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb >> 8) & 0xFF)] >> 8) & 0xFF);   // G
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb) & 0xFF)]) & 0xFF);            // B
                 }
             }
             else
             {
                 // identity function
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Pass-through splits 0x00RRGGBB into R, G, B bytes.
-                    dst[dstBegin++] = (byte)((xxx >> 16) & 0xFF); // R
-                    dst[dstBegin++] = (byte)((xxx >> 8) & 0xFF);  // G 
-                    dst[dstBegin++] = (byte)((xxx) & 0xFF);      // B
+                    dst[dstBegin++] = (byte)((xrgb >> 16) & 0xFF); // R
+                    dst[dstBegin++] = (byte)((xrgb >> 8) & 0xFF);  // G 
+                    dst[dstBegin++] = (byte)((xrgb) & 0xFF);      // B
                 }
             }
         }
@@ -1216,15 +1216,15 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             uint pixelMask = (uint)((1 << srcDepth) - 1);
             if (xrgbLut != null)
             {
-                uint r, g, b, xxx;
+                uint r, g, b, xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Each channel byte indexes the same table and keeps its own byte of the
                     // entry.
-                    r = xrgbLut[(xxx >> 16) & 0xFF] & 0x00FF0000; // R
-                    g = xrgbLut[(xxx >> 8) & 0xFF] & 0x0000FF00;  // G 
-                    b = xrgbLut[xxx & 0xFF] & 0x000000FF;        // B
+                    r = xrgbLut[(xrgb >> 16) & 0xFF] & 0x00FF0000; // R
+                    g = xrgbLut[(xrgb >> 8) & 0xFF] & 0x0000FF00;  // G 
+                    b = xrgbLut[xrgb & 0xFF] & 0x000000FF;        // B
                     // The top byte is always set to 0xFF.
                     dst[dstBegin++] = 0xFF000000 | r | g | b;   // X
                 }
@@ -1321,13 +1321,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             uint pixelMask = (uint)((1 << srcDepth) - 1);
             if (xrgbLut != null)
             {
-                uint r, g, b, xxx;
+                uint r, g, b, xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
-                    r = xrgbLut[(xxx >> 16) & 0xFF] & 0x00FF0000; // R
-                    g = xrgbLut[(xxx >> 8) & 0xFF] & 0x0000FF00;  // G 
-                    b = xrgbLut[xxx & 0xFF] & 0x000000FF;        // B
+                    xrgb = src[srcBegin++] & pixelMask;
+                    r = xrgbLut[(xrgb >> 16) & 0xFF] & 0x00FF0000; // R
+                    g = xrgbLut[(xrgb >> 8) & 0xFF] & 0x0000FF00;  // G 
+                    b = xrgbLut[xrgb & 0xFF] & 0x000000FF;        // B
                     // R moves to the low byte and B to bits 16..23; R=0x11, G=0x22, B=0x33 gives
                     // 0xFF332211.
                     dst[dstBegin++] = 0xFF000000 | (r >> 16) | g | (b << 16);   // X
@@ -1428,10 +1428,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             {
                 while (srcBegin < srcEnd)
                 {
-                    uint xxx = src[srcBegin++] & pixelMask;
-                    byte b = (byte)((xxx) & 0xFF);
-                    byte g = (byte)((xxx >> 8) & 0xFF);
-                    byte r = (byte)((xxx >> 16) & 0xFF);
+                    uint xrgb = src[srcBegin++] & pixelMask;
+                    byte b = (byte)((xrgb) & 0xFF);
+                    byte g = (byte)((xrgb >> 8) & 0xFF);
+                    byte r = (byte)((xrgb >> 16) & 0xFF);
                     // The key from GetGray indexes lut directly, so the table must cover its full
                     // range.
                     int key = ColorUtils.GetGray(b, g, r, 8);
@@ -1464,10 +1464,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             {
                 while (srcBegin < srcEnd)
                 {
-                    uint xxx = src[srcBegin++] & pixelMask;
-                    byte b = (byte)((xxx) & 0xFF);
-                    byte g = (byte)((xxx >> 8) & 0xFF);
-                    byte r = (byte)((xxx >> 16) & 0xFF);
+                    uint xrgb = src[srcBegin++] & pixelMask;
+                    byte b = (byte)((xrgb) & 0xFF);
+                    byte g = (byte)((xrgb >> 8) & 0xFF);
+                    byte r = (byte)((xrgb >> 16) & 0xFF);
                     int key = ColorUtils.GetGray(b, g, r, 8);
                     dst[dstBegin++] = lut[key];
                 }
@@ -1496,28 +1496,28 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             dstBegin *= 3; // nescessary because the first parameters beginPos and endPox are in a "virtual colorspace", which is not there in imagedata
             if (xrgbLut != null)
             {
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Bytes are written low byte first: the source's bits 0..7, then 8..15, then
                     // 16..23.
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx) & 0xFF)]) & 0xFF);           // B
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx >> 8) & 0xFF)] >> 8) & 0xFF);  // G
-                    dst[dstBegin++] = (byte)((xrgbLut[((xxx >> 16) & 0xFF)] >> 16) & 0xFF);// R
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb) & 0xFF)]) & 0xFF);           // B
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb >> 8) & 0xFF)] >> 8) & 0xFF);  // G
+                    dst[dstBegin++] = (byte)((xrgbLut[((xrgb >> 16) & 0xFF)] >> 16) & 0xFF);// R
                 }
             }
             else
             {
                 // identity function
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Pass-through 0x00112233 writes 0x33, 0x22, 0x11.
-                    dst[dstBegin++] = (byte)((xxx) & 0xFF);       // B
-                    dst[dstBegin++] = (byte)((xxx >> 8) & 0xFF);  // G 
-                    dst[dstBegin++] = (byte)((xxx >> 16) & 0xFF); // R
+                    dst[dstBegin++] = (byte)((xrgb) & 0xFF);       // B
+                    dst[dstBegin++] = (byte)((xrgb >> 8) & 0xFF);  // G 
+                    dst[dstBegin++] = (byte)((xrgb >> 16) & 0xFF); // R
                 }
             }
         }
@@ -1538,28 +1538,28 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             uint pixelMask = (uint)((1 << srcDepth) - 1);
             if (xrgbLut != null)
             {
-                uint b, g, r, xxx;
+                uint b, g, r, xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Each channel byte indexes the same table and keeps the byte selected by that
                     // line's mask; the three results are ORed under a 0xFF top byte.
-                    b = xrgbLut[(xxx >> 16) & 0xFF] & 0x000000FF; // B
-                    g = xrgbLut[(xxx >> 8) & 0xFF] & 0x0000FF00;  // G 
-                    r = xrgbLut[xxx & 0xFF] & 0x00FF0000;        // R
+                    b = xrgbLut[(xrgb >> 16) & 0xFF] & 0x000000FF; // B
+                    g = xrgbLut[(xrgb >> 8) & 0xFF] & 0x0000FF00;  // G 
+                    r = xrgbLut[xrgb & 0xFF] & 0x00FF0000;        // R
                     dst[dstBegin++] = 0xFF000000 | r | g | b;   // X
                 }
             }
             else
             {
                 // identity function
-                uint xxx;
+                uint xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // Pass-through forces the top byte to 0xFF and swaps the outer colour
                     // bytes.
-                    dst[dstBegin++] = 0xFF000000 | ((xxx >> 16) & 0x000000FF) | (xxx & 0x0000FF00) | ((xxx << 16) & 0x00FF0000);
+                    dst[dstBegin++] = 0xFF000000 | ((xrgb >> 16) & 0x000000FF) | (xrgb & 0x0000FF00) | ((xrgb << 16) & 0x00FF0000);
                 }
             }
         }
@@ -1580,18 +1580,18 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             uint pixelMask = (uint)((1 << srcDepth) - 1);
             if (xrgbLut != null)
             {
-                uint r, g, b, xxx;
+                uint r, g, b, xrgb;
                 while (srcBegin < srcEnd)
                 {
-                    xxx = src[srcBegin++] & pixelMask;
+                    xrgb = src[srcBegin++] & pixelMask;
                     // The bytes kept here are shifted into place on the next lines: the low entry
                     // byte goes up to bits 16..23 and bits 16..23 come down to the low byte.
-                    r = xrgbLut[(xxx >> 16) & 0xFF] & 0x000000FF; // R
-                    g = xrgbLut[(xxx >> 8) & 0xFF] & 0x0000FF00;  // G 
-                    b = xrgbLut[xxx & 0xFF] & 0x00FF0000;        // B
-                    // xxx is reused to hold the repacked colour before the 0xFF top byte is added.
-                    xxx = (b >> 16) | g | (r << 16);
-                    dst[dstBegin++] = 0xFF000000 | xxx;   // X
+                    r = xrgbLut[(xrgb >> 16) & 0xFF] & 0x000000FF; // R
+                    g = xrgbLut[(xrgb >> 8) & 0xFF] & 0x0000FF00;  // G 
+                    b = xrgbLut[xrgb & 0xFF] & 0x00FF0000;        // B
+                    // xrgb is reused to hold the repacked colour before the 0xFF top byte is added.
+                    xrgb = (b >> 16) | g | (r << 16);
+                    dst[dstBegin++] = 0xFF000000 | xrgb;   // X
                 }
             }
             else
