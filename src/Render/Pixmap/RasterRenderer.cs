@@ -888,10 +888,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
             // and max 3000 give window ≈ 0.488 and centre ≈ 0.488.
             float window = (max - min) / ((1 << input.SampleDepth) - 1);
 
-            float _20HountsfieldUnits = 0.1f / max_value;
+            float minimumWindow = 0.1f / max_value;
             // A lower bound on window keeps the contrast formula finite on flat images, where max
             // equals min.
-            if (window < _20HountsfieldUnits) window = _20HountsfieldUnits; // some images only have one level, so there is no contrast information
+            if (window < minimumWindow) window = minimumWindow; // some images only have one level, so there is no contrast information
                                                                       // If the image has a very low contrast that is calculated by 2 * window / window, then
                                                                       // set the minimimum contrast factor as accordingly
 
