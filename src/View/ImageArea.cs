@@ -134,9 +134,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
                 } else {
                     imageModel = this.imageModel;
                 }
-                IImagePlane uii = RenderMath.GetInputPlane(PresentationModel, imageModel);            
-                if (uii == null) return null;
-                Matrix3D win2view2Pixel = RenderMath.GetWorldToViewPixels(uii, rd.TransformationMatrix, Size);
+                IImagePlane inputPlane = RenderMath.GetInputPlane(PresentationModel, imageModel);            
+                if (inputPlane == null) return null;
+                Matrix3D win2view2Pixel = RenderMath.GetWorldToViewPixels(inputPlane, rd.TransformationMatrix, Size);
                 if (win2view2Pixel == null) return null;
                 Matrix3D m = win2view2Pixel;   
                 // Inverting world-to-pixel lets the unit pixel steps below be measured in world
