@@ -81,19 +81,19 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
 
             // scale source win to fit in a scaled up destGrid.
             float scale = (float)masterSize.Width / (float)destGrid.Size.Width;
-            float cgy = sourceWin.Width / (trafoWin.Width * scale);
+            float windowScale = sourceWin.Width / (trafoWin.Width * scale);
 			if (masterTrafo.Orientation.Tilted)
             {
                 // When tilted, the window height lies along the screen width, so heights are
                 // compared instead.
-                cgy = sourceWin.Height / (trafoWin.Height * scale);
+                windowScale = sourceWin.Height / (trafoWin.Height * scale);
             }
 
 			// calculate the new windowsize, using the old window size
 			// but scaling it with the image window size ratio.
             SizeF fitSize = masterTrafo.FitSize;
-            fitSize.Width *= cgy;
-            fitSize.Height *= cgy;
+            fitSize.Width *= windowScale;
+            fitSize.Height *= windowScale;
 
 			// transformation is calculated from source image to 
 			// the ORIGINAL destination image (not yet desrGrid);
