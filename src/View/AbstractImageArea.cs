@@ -34,17 +34,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
 		{
 			add
 			{
-				// Handlers are combined under lock(this). The getter reads cs without locking.
+				// Handlers are combined under lock(this). The getter reads changeHandlers without locking.
 				lock (this)
 				{
-					cs = (NotifierChangeHandler)System.Delegate.Combine(cs, value);
+					changeHandlers = (NotifierChangeHandler)System.Delegate.Combine(changeHandlers, value);
 				}
 			}
 			remove
 			{
 				lock (this)
 				{
-					cs = (NotifierChangeHandler)System.Delegate.Remove(cs, value);
+					changeHandlers = (NotifierChangeHandler)System.Delegate.Remove(changeHandlers, value);
 				}
 			}
 		}
@@ -60,7 +60,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
         private readonly Object renderLock = new Object();
 		private ImageRenderer imageRenderer;
 		private bool validRenderer;
-		private NotifierChangeHandler cs;
+		private NotifierChangeHandler changeHandlers;
 		private CollapseHandler dxPainter;
 		private bool notifyScreenUpdate;
 		private int skippedPaintRequests;
@@ -210,13 +210,13 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
 					recycle.Dispose();
 				if (renderPipelineChanged)
 				{
-					if (cs != null)
+					if (changeHandlers != null)
 					{
 						if (Notifier.LogCallbacks)
 						{
-							JLog.Callback(this, cs, false);
+							JLog.Callback(this, changeHandlers, false);
 						}
-						cs(this, null);
+						changeHandlers(this, null);
 					}
 				}
 
@@ -633,7 +633,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View
                 lock (renderLock)
                 {
                     ImageRenderer = null;
-                    cs = null;
+                    changeHandlers = null;
                 }
             }
             base.Dispose(disposing);

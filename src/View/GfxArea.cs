@@ -22,17 +22,17 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
     public class GfxArea : TransparentLayer, IPrintInfo  {
 #pragma warning disable 67
         /// <summary>
-        /// Change subscribers are stored in cw, which the GfxRenderer getter calls when the
+        /// Change subscribers are stored in changeHandlers, which the GfxRenderer getter calls when the
         /// renderer behaviour changes.
         /// </summary>
         public event NotifierChangeHandler Change {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                cw += value;
+                changeHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                cw -= value;
+                changeHandlers -= value;
             }
         }
 #pragma warning restore 67
@@ -138,11 +138,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
                         // ReSharper restore RedundantCheckBeforeAssignment
                     }
                 }
-                if (invalidated && cw != null) { 
+                if (invalidated && changeHandlers != null) { 
                     if (Notifier.LogCallbacks) {
-                        JLog.Callback(this, cw, false);
+                        JLog.Callback(this, changeHandlers, false);
                     }
-                    cw(this, null);
+                    changeHandlers(this, null);
                 }
                 if (gfxRenderer != null) { // update, no invalidate
                     // The flags are pushed on every access and do not invalidate the renderer.
@@ -390,7 +390,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
                             gfxRenderer.Dispose();
                             gfxRenderer = null;
                         }
-                        cw = null;
+                        changeHandlers = null;
                     }
                     // Detaches from the presentation's change event; the setter also calls
                     // PsChanged once more.
@@ -496,7 +496,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.View {
         private bool validRenderer = false;  
         private GfxRenderer gfxRenderer = null;
 
-        private NotifierChangeHandler cw = null;
+        private NotifierChangeHandler changeHandlers = null;
         private bool contrastedGraphics = false;
         private bool outlinedGraphics = false;
         private bool smoothenedGraphics = false;
