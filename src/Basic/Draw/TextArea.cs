@@ -369,7 +369,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw
 
             // This flag skips the ContentAlignment placement when true; it starts as AutoFontSize
             // and may be recomputed below.
-            Boolean vertical = this.AutoFontSize;
+            Boolean skipAlignment = this.AutoFontSize;
             if (this.AutoFontSize)
             {
                 SizeF size;
@@ -387,7 +387,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw
                 float lineSpacing;
                 if (this.UseMinimumDimensionForAutoFont)
                 {
-                    vertical = size.Width > size.Height;
+                    skipAlignment = size.Width > size.Height;
                     // Example: a 200x60 area with 3 lines gives 20 pixels of line spacing.
                     lineSpacing = (float)Math.Min(size.Width, size.Height) / (float)lines;
                 }
@@ -438,7 +438,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Draw
             }
             // Runs only when auto font sizing is off, or when UseMinimumDimensionForAutoFont makes
             // the width not larger than the height.
-            if (!vertical)
+            if (!skipAlignment)
             {
                 // calculate X,Y referred to ContentAlignment
                 SizeF size;
