@@ -89,8 +89,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
 	{
 	  // Reads the current count on the UI thread, so a decrement followed by a new activation
 	  // within the delay leaves the filter installed.
-	  bool refCount = activeCount > 0;
-	  if (filter != null && !refCount)
+	  bool anyActive = activeCount > 0;
+	  if (filter != null && !anyActive)
 	  {
 		Application.RemoveMessageFilter(filter);
 		filter = null;
@@ -98,7 +98,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.DirectX
 	  }
 	  if (filter == null)
 	  {
-		if (refCount)
+		if (anyActive)
 		{
 		  filter = new BugFilter();
 		  Application.AddMessageFilter(filter);
