@@ -45,7 +45,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 			get
 			{
 				if (screenSize.IsEmpty) {
-					// Bug#4745915: Just take the size of the main screen.
+					// Just take the size of the main screen.
 					// If the main screen is set to the right of a second screen then
 					// we will get the total width of both the screens.
 					screenSize = Screen.PrimaryScreen.Bounds.Size;

@@ -164,7 +164,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
         {
             // Lock the bitmap's bits.   
             Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            // System memory is used to avoid having a texture too small Bug16740    
+            // System memory is used to avoid having a texture too small
             BitmapData bmpData = bitmap.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppPArgb);
 
             // The number of bytes copied comes from the array length, so the array must not be
@@ -190,7 +190,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
         {
             // Lock the bitmap's bits.   
             Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            // System memory is used to avoid having a texture too small Bug16740    
+            // System memory is used to avoid having a texture too small
             BitmapData bmpData = bitmap.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppPArgb);
 
             int bufferLength = pixels.Length;

@@ -39,7 +39,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform.ResourceManage
         private const int STRATEGY_THRESHOLD = 16;
 
         /// <summary>
-        /// Delay time before the recycle bin is enabled again, see DE15346.
+        /// Delay time before the recycle bin is enabled again.
         /// </summary>
         private const int RecycleBinPostpone = 7000;
 

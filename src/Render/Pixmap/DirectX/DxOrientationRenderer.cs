@@ -73,7 +73,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.DirectX
         /// <returns>True when the image was rendered.</returns>
         protected override bool Render()
         {
-            // E5583: can rely on appliedMatrix only to determine orientation
+            // Can rely on appliedMatrix only to determine orientation
             Orientation orientation = new Orientation();
             orientation.InitializeFrom(this.AppliedMatrix);
             // An unrotated, unflipped orientation produces no output and returns false, so the
@@ -214,7 +214,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap.DirectX
                 render.Dispose();
             }
 
-            // E5918: out of raster is no good!
+            // Out of raster is no good!
             if (orientation.Tilted)
             {
                 this.Out.CellWidth = this.In.CellHeight;
