@@ -694,7 +694,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
         }
         #endregion IPersistence;
 
-        #region IClonable
+        #region ICloneable
         public override object DeepClone()
         {
             // shallow copy

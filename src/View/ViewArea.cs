@@ -22,7 +22,7 @@
             /// </summary>
             [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Agreed to keep status as-is after design review")]
             [SuppressMessage("Microsoft.Maintainability", "CA1501:AvoidExcessiveInheritance", Justification = "Agreed to keep status as-is after design review")]
-            [SuppressMessage("Microsooft.Maintainability", "CA1724:TypeNamesShouldNotMatchNamespaces", Justification = "Agreed to keep status as-is after design review")]
+            [SuppressMessage("Microsoft.Maintainability", "CA1724:TypeNamesShouldNotMatchNamespaces", Justification = "Agreed to keep status as-is after design review")]
             public class ViewArea : BasicControl, IViewArea, IDisposable, IGrid, IPrintPixMap, IPrint, ISelect, IContrastStretch
             {
             private readonly ViewMode viewMode;

@@ -27,7 +27,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX
         public const int BitsPerByte = 8;
 
         /// <summary>
-        /// Direckt3d 9 texture.
+        /// Direct3D 9 texture.
         /// </summary>
         DxTexture texture;
 
