@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 
 #pragma warning disable 1634, 1691 // Stops compiler from warning about unknown pragmas
 
@@ -15,24 +16,24 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
         public static int PointsToPixels(float pointSize, float dpi)
         {
             // Example: 10 points at 96 dpi is 10*96/72.27 ≈ 13.28, which rounds to 13 pixels.
-            float result = pointSize * dpi / 72.27f;
+            float result = pointSize * dpi / Values.POINTS_PER_INCH;
             // Never returns less than 1 pixel, so very small sizes stay visible.
             return Math.Max((int)Math.Round(result), 1);
         }
 
         public static float PointsToMillimeters(float pointSize)
         {
-            return pointSize * 25.4f / 72.27f;
+            return pointSize * Values.MM_PER_INCH / Values.POINTS_PER_INCH;
         }
 
         public static float PixelsToPoints(int sizeInPixels, float dpi)
         {
-            return sizeInPixels * 72.27f / dpi;
+            return sizeInPixels * Values.POINTS_PER_INCH / dpi;
         }
 
         public static float PixelsToMillimeters(int sizeInPixels, float dpi)
         {
-            return sizeInPixels * 25.4f / dpi;
+            return sizeInPixels * Values.MM_PER_INCH / dpi;
         }
 
         /// <summary>
@@ -41,26 +42,26 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
         /// </summary>
         public static float PixelSizeInMillimetersToDpi(float pixelSizeInMillimeters)
         {
-            float sizeInInch = pixelSizeInMillimeters / 25.4f;
+            float sizeInInch = pixelSizeInMillimeters / Values.MM_PER_INCH;
             return 1 / sizeInInch;
         }
 
         public static float DpiToPixelSizeInMillimeters(float dpi)
         {
             float sizeInInch = 1 / dpi;
-            return sizeInInch * 25.4f;
+            return sizeInInch * Values.MM_PER_INCH;
         }
 
         public static int MillimetersToPixels(float millimeters, float dpi)
         {
-            float result = millimeters * dpi / 25.4f;
+            float result = millimeters * dpi / Values.MM_PER_INCH;
             // Clamped to at least 1 pixel, as in PointsToPixels.
             return (int)Math.Max(Math.Round(result), 1);
         }
 
         public static float MillimetersToPoints(float millimeters)
         {
-            return millimeters * 72.27f / 25.4f;
+            return millimeters * Values.POINTS_PER_INCH / Values.MM_PER_INCH;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform;
 using System.Windows.Forms;
 using System.Drawing;
+using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 
 #endregion
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
@@ -218,7 +219,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
             float factorX = 0;
 
             refHorzSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, HORZRES));
-            horzSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, HORZSIZE)) / 25.4F;
+            horzSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, HORZSIZE)) / Values.MM_PER_INCH;
             // Pixels across divided by width in inches gives dots per inch; for example 1920
             // pixels over 508 mm (20 inches) gives 96. A reported size of zero makes the float
             // division return Infinity rather than throw.
@@ -235,7 +236,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
             refVertSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, VERTRES));
             // Same pixels-per-inch sum as DpiX, using the vertical resolution and height in
             // millimetres.
-            vertSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, VERTSIZE)) / 25.4F;
+            vertSizeMM = Convert.ToSingle(GetDeviceCaps(hdc, VERTSIZE)) / Values.MM_PER_INCH;
             factorY = refVertSizeMM / vertSizeMM;
             return factorY;
         }

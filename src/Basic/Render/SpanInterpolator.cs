@@ -28,7 +28,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
         public static void Replicate8(byte[] srcPixels, byte[] dstPixels, int srcBegin, int srcXFrac, int srcStepXFrac, int dstBegin, int dstEnd)
         {
             // Shift to next pixel boundary and make sure the index of the last dstPixels is within the range.
-            srcXFrac += 32769;
+            srcXFrac += Frac.HALF;
 
             while (dstBegin < dstEnd)
             {
@@ -60,7 +60,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstEnd)
         {
             // Shift to next pixel boundary and make sure the index of the last dstPixels is within the range.
-            srcXFrac += 32769;
+            srcXFrac += Frac.HALF;
 
             while (dstBegin < dstEnd)
             {
@@ -89,7 +89,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstEnd)
         {
             // Shift to next pixel boundary and make sure the index of the last dstPixels is within the range.
-            srcXFrac += 32769;
+            srcXFrac += Frac.HALF;
 
             while (dstBegin < dstEnd)
             {
@@ -117,7 +117,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             dstEnd *= 3;
 
             // Shift to next pixel boundary and make sure the index of the last dstPixels is within the range.
-            srcXFrac += 32769;
+            srcXFrac += Frac.HALF;
 
             while(dstBegin < dstEnd)
             {
@@ -155,7 +155,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstEnd)
         {
             // Shift to next pixel boundary and make sure the index of the last dstPixels is within the range.
-            srcXFrac += 32769;
+            srcXFrac += Frac.HALF;
 
             while(dstBegin < dstEnd)
             {
