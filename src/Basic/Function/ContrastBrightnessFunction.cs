@@ -18,16 +18,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
 			}
 			set
 			{
-				if (Compare.Floats(value, -1f) < 0 || Compare.Floats(value, 1f) > 0)
+				if (Compare.Floats(value, MIN_CONTRAST) < 0 || Compare.Floats(value, MAX_CONTRAST) > 0)
 				{
 					throw new ArgumentException(string.Concat(new object[]
 					{
 						"Contrast (",
 						value,
 						") must be in range ",
-						-1f,
+						MIN_CONTRAST,
 						",",
-						1f
+						MAX_CONTRAST
 					}));
 				}
 				if (!Compare.Equals(this.contrast, value))
@@ -88,9 +88,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
 	        float num4;
 	        // A near-flat slope is replaced by a tiny one so the division that follows never
 	        // divides by zero.
-	        if (num < 1E-06f)
+	        if (num < NOT_TOO_SMALL)
 	        {
-	            num4 = num3 + 1E-06f;
+	            num4 = num3 + NOT_TOO_SMALL;
 	        }
 	        else
 	        {
