@@ -71,7 +71,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		public virtual bool Ok
 		{
 			get {
-				return (bool)booleanResult;
+				return booleanResult;
 			}
 			set {
 				booleanResult = value;
@@ -85,7 +85,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic
 		{
 			get
 			{
-				return (bool)!booleanResult;
+				return !booleanResult;
 			}
 			set
 			{

@@ -144,7 +144,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 			{
 				// 32-bit pixels are reduced to an 8-bit gray value first, so the midpoint is reset
 				// to 128 whatever bitsAllocated was.
-				center=(int)0x80;
+				center=0x80;
 				for (int r = 0; r < ySize; r++) 
 				{
 					for (int c = 0; c < xSize; c++) 

@@ -63,7 +63,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Interact
 		/// </summary>
 		public virtual bool HandleEvent(EventInfo info, EventArgs args)
 		{
-			if ((object)args is MouseEventArgs)
+			if (args is MouseEventArgs)
 			{
 				this.pickPoint = new Point(((MouseEventArgs)args).X, ((MouseEventArgs)args).Y);
 			}

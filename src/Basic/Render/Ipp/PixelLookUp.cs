@@ -143,7 +143,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render.Ipp
                 return false;            
             if (!IppWrapper.TestMode && IppWrapper.VersionNumber < 53)
                 return false;
-            IppWrapper.LookUp8To32(srcPixels, new Size(length,1), (int)8, new Rectangle(offset, 0, length,1), dstPixels, new Size(length,1), new Point(offset,0), xrgbLut);
+            IppWrapper.LookUp8To32(srcPixels, new Size(length,1), 8, new Rectangle(offset, 0, length,1), dstPixels, new Size(length,1), new Point(offset,0), xrgbLut);
             return true;
         }
     }
