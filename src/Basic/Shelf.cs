@@ -62,8 +62,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic {
 			get
 			{
 				// Unlike Copy, reading the selection leaves it in the cache.
-				object obj = Cache.Get(selectObjectKey);
-				return obj;
+				return Cache.Get(selectObjectKey);
 			}
 		}
 
@@ -84,8 +83,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic {
 
 		public static object GetSelected(Type c)
 		{
-			object obj = Cache.Get(selectObjectKey);
-			return obj;
+			return Cache.Get(selectObjectKey);
 		}
 
 		public static bool ContainsSelected(Type c)

@@ -169,8 +169,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 			{
 				// Every ErrorCodec returns the same UID, so the UID cannot tell two failed images
 				// apart.
-				string id="Codec Error !!!";
-				return id;
+				return "Codec Error !!!";
 			}
 		}
 

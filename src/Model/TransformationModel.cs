@@ -37,8 +37,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
                 }
                 // Each call returns a fresh copy, so callers can change their model without
                 // altering the shared template.
-                TransformationModel t = new TransformationModel(defaultTemplate);
-                return t;
+                return new TransformationModel(defaultTemplate);
             }
         }
 

@@ -128,8 +128,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
 			{
 				try
 				{
-					String s = "IPP Version: " + Version;
-					return s;
+					return "IPP Version: " + Version;
 				}
 				catch
 				{

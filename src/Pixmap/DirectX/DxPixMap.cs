@@ -342,8 +342,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Pixmap.DirectX
             {
                 return null;
             }
-            Texture t = tex.Texture;
-            return t;
+            return tex.Texture;
         }
 
         #endregion // Static methods
