@@ -886,7 +886,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render.Pixmap
             float center = (min + (max - min) / 2) / max_value;
             // The window and centre are normalized to [0, 1]. For example, at 12 bits, min 1000
             // and max 3000 give window ≈ 0.488 and centre ≈ 0.488.
-            float window = (max - min) / ((1 << input.SampleDepth) - 1);
+            float window = (max - min) / max_value;
 
             float minimumWindow = 0.1f / max_value;
             // A lower bound on window keeps the contrast formula finite on flat images, where max
