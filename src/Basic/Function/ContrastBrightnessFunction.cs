@@ -77,72 +77,71 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
 	        Clear();
 	        // Contrast -1..1 maps to an angle 0..pi/2; the slope is its tangent. Example: contrast
 	        // 0 gives pi/4, slope 1.
-	        float f = (contrast + 1f) * 3.14159274f / 4f;
+	        float angle = (contrast + 1f) * 3.14159274f / 4f;
 	        // The angle is capped just under pi/2 so the tangent stays finite at contrast 1.
-	        f = Utils.Bound(0f, f, 1.57079542f);
-	        float num = (float)Math.Tan((double) f);
+	        angle = Utils.Bound(0f, angle, 1.57079542f);
+	        float slope = (float)Math.Tan((double) angle);
 	        // Value of the line at x=0: brightness shifts it, the slope tilts it around the
 	        // centre. Contrast 0, brightness 0 gives 0.
-	        float num2 = 0.5f + 0.5f*(brightness + brightness*num - num);
-	        float num3 = num2;
-	        float num4;
+	        float valueAtZero = 0.5f + 0.5f*(brightness + brightness*slope - slope);
+	        float valueAtOne;
 	        // A near-flat slope is replaced by a tiny one so the division that follows never
 	        // divides by zero.
-	        if (num < NOT_TOO_SMALL)
+	        if (slope < NOT_TOO_SMALL)
 	        {
-	            num4 = num3 + NOT_TOO_SMALL;
+	            valueAtOne = valueAtZero + NOT_TOO_SMALL;
 	        }
 	        else
 	        {
-	            num4 = num3 + num;
+	            valueAtOne = valueAtZero + slope;
 	        }
 	        // x where the line reaches 0; the next step finds where it reaches 1. Slope 1, offset
 	        // 0 gives 0 and 1.
-	        float t = -num3/(num4 - num3);
-	        float num5 = 0f + 1f*t;
-	        t = (1f - num3)/(num4 - num3);
-	        float num6 = 0f + 1f*t;
+	        float t = -valueAtZero/(valueAtOne - valueAtZero);
+	        float zeroCrossing = 0f + 1f*t;
+	        t = (1f - valueAtZero)/(valueAtOne - valueAtZero);
+	        float oneCrossing = 0f + 1f*t;
 	        if (Sigmoid)
 	        {
 	            // The sigmoid is centred between the 0 and 1 crossings and its steepness scales
 	            // with their distance, sampled in 256 steps.
-	            float num7 = num6 - num5;
-	            float num8 = num5 + num7/2f;
-	            for (float num9 = 0f; num9 <= 1f; num9 += 0.00390625f)
+	            float crossingDistance = oneCrossing - zeroCrossing;
+	            float midpoint = zeroCrossing + crossingDistance/2f;
+	            for (float x = 0f; x <= 1f; x += 0.00390625f)
 	            {
-	                this[num9] = (float) (1.0/(1.0 + Math.Exp((double) (-4f*(num9 - num8)/num7))));
+	                this[x] = (float) (1.0/(1.0 + Math.Exp((double) (-4f*(x - midpoint)/crossingDistance))));
 	            }
 	        }
 	        else
 	        {
 	            // A crossing inside [0,1] needs an extra flat point at the border so the curve is
 	            // clamped there; outside, the one point is enough.
-	            int num10 = Compare.Floats(num5, 0f);
-	            if (num10 > 0)
+	            int comparison = Compare.Floats(zeroCrossing, 0f);
+	            if (comparison > 0)
 	            {
 	                // ! single - value -> 2 identical values
 	                this[0f] = 0f;
-	                this[num5] = 0f;
+	                this[zeroCrossing] = 0f;
 	            }
-	            else if (num10 < 0)
+	            else if (comparison < 0)
 	            {
-	                this[num5] = 0f;
+	                this[zeroCrossing] = 0f;
 	            }
 	            else
 	            {
 	                this[0f] = 0f;
 	            }
 	            // Same clamping at the top: values past the 1 crossing stay at 1.
-	            num10 = Compare.Floats(num6, 1f);
-	            if (num10 < 0)
+	            comparison = Compare.Floats(oneCrossing, 1f);
+	            if (comparison < 0)
 	            {
 	                // ! single - value -> 2 identical values
-	                this[num6] = 1f;
+	                this[oneCrossing] = 1f;
 	                this[1f] = 1f;
 	            }
-	            else if (num10 > 0)
+	            else if (comparison > 0)
 	            {
-	                this[num6] = 1f;
+	                this[oneCrossing] = 1f;
 	            }
 	            else
 	            {
