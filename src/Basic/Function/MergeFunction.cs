@@ -75,27 +75,27 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
 				{
 					// Breakpoints come from both curves: x where g hits each of this curve's
 					// breakpoints, and each of g's own x values mapped through this curve.
-					List<PointF> list = new List<PointF>();
+					List<PointF> breakpoints = new List<PointF>();
 					for (int j = 0; j < this.size; j++)
 					{
 						IList<PointF> intersections = g.GetIntersections(this.samples[j].X);
 						for (int k = 0; k < intersections.Count; k++)
 						{
-							PointF item2 = intersections[k];
-							item2 = new PointF(item2.X, this.samples[j].Y);
-							list.Add(item2);
+							PointF breakpoint = intersections[k];
+							breakpoint = new PointF(breakpoint.X, this.samples[j].Y);
+							breakpoints.Add(breakpoint);
 						}
 					}
 					for (int l = 0; l < g.size; l++)
 					{
-						PointF item3 = new PointF(g.samples[l].X, this[g.samples[l].Y]);
-						list.Add(item3);
+						PointF mappedPoint = new PointF(g.samples[l].X, this[g.samples[l].Y]);
+						breakpoints.Add(mappedPoint);
 					}
 					this.Clear();
-					for (int m = 0; m < list.Count; m++)
+					for (int m = 0; m < breakpoints.Count; m++)
 					{
-						PointF pointF = list[m];
-						this[pointF.X] = pointF.Y;
+						PointF point = breakpoints[m];
+						this[point.X] = point.Y;
 					}
 				}
 				else
@@ -171,119 +171,119 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
 		/// </summary>
 		private void GenerateAdaptiveGrid()
 		{
-			float[] array = (float[])ArrayFactory.Create(typeof(float), this.size);
-			PointF[] array2 = new PointF[this.size + 1];
-			float[] array3 = (float[])ArrayFactory.Create(typeof(float), this.size);
+			float[] slopes = (float[])ArrayFactory.Create(typeof(float), this.size);
+			PointF[] midpoints = new PointF[this.size + 1];
+			float[] sampleSlopes = (float[])ArrayFactory.Create(typeof(float), this.size);
 			for (int i = 0; i < this.size - 1; i++)
 			{
-				array[i] = Math.Abs(this.samples[i + 1].Y - this.samples[i].Y) / (this.samples[i + 1].X - this.samples[i].X);
+				slopes[i] = Math.Abs(this.samples[i + 1].Y - this.samples[i].Y) / (this.samples[i + 1].X - this.samples[i].X);
 			}
 			// ! single - value -> 2 identical values
-			array[this.size - 1] = array[this.size - 2];
+			slopes[this.size - 1] = slopes[this.size - 2];
 			for (int j = 1; j < this.size - 1; j++)
 			{
-				array3[j] = (array[j - 1] + array[j]) * 0.5f;
-				array2[j].X = (this.samples[j - 1].X + this.samples[j].X) * 0.5f;
-				array2[j].Y = (this.samples[j - 1].Y + this.samples[j].Y) * 0.5f;
+				sampleSlopes[j] = (slopes[j - 1] + slopes[j]) * 0.5f;
+				midpoints[j].X = (this.samples[j - 1].X + this.samples[j].X) * 0.5f;
+				midpoints[j].Y = (this.samples[j - 1].Y + this.samples[j].Y) * 0.5f;
 			}
 			// ! single - value -> 2 indentical values
-			array3[0] = array[0];
-			array3[this.size - 1] = array[this.size - 1];
-			array2[0].X = this.samples[0].X;
-			array2[0].Y = this.samples[0].Y;
-			array2[this.size - 1].X = (this.samples[this.size - 1].X + this.samples[this.size - 2].X) * 0.5f;
-			array2[this.size - 1].Y = (this.samples[this.size - 1].Y + this.samples[this.size - 2].Y) * 0.5f;
-			array2[this.size].X = this.samples[this.size - 1].X;
-			array2[this.size].Y = this.samples[this.size - 1].Y;
-			float num = 0f;
+			sampleSlopes[0] = slopes[0];
+			sampleSlopes[this.size - 1] = slopes[this.size - 1];
+			midpoints[0].X = this.samples[0].X;
+			midpoints[0].Y = this.samples[0].Y;
+			midpoints[this.size - 1].X = (this.samples[this.size - 1].X + this.samples[this.size - 2].X) * 0.5f;
+			midpoints[this.size - 1].Y = (this.samples[this.size - 1].Y + this.samples[this.size - 2].Y) * 0.5f;
+			midpoints[this.size].X = this.samples[this.size - 1].X;
+			midpoints[this.size].Y = this.samples[this.size - 1].Y;
+			float variation = 0f;
 			for (int k = 0; k < this.size; k++)
 			{
-				num += array3[k] * (array2[k + 1].X - array2[k].X);
+				variation += sampleSlopes[k] * (midpoints[k + 1].X - midpoints[k].X);
 			}
 			// Step length per segment is this variation share divided by the local slope; a flat
 			// segment gets one step.
-			num /= 255f;
-			List<float> list = new List<float>(256 + this.size * 2 - 1);
-			int num2 = this.size;
-			float num3;
-			if (Compare.Floats(array3[0], 0f) == 0)
+			variation /= 255f;
+			List<float> grid = new List<float>(256 + this.size * 2 - 1);
+			int sampleCount = this.size;
+			float targetStep;
+			if (Compare.Floats(sampleSlopes[0], 0f) == 0)
 			{
-				num3 = array2[1].X - array2[0].X;
+				targetStep = midpoints[1].X - midpoints[0].X;
 			}
 			else
 			{
-				num3 = num / array3[0];
+				targetStep = variation / sampleSlopes[0];
 			}
-			int num4 = 1 + (int)Math.Ceiling((double)((array2[1].X - array2[0].X) / num3));
-			float num5 = array2[0].X;
-			float num6 = (array2[1].X - array2[0].X) / (float)(num4 - 1);
-			for (int l = 0; l < num4 - 1; l++)
+			int stepCount = 1 + (int)Math.Ceiling((double)((midpoints[1].X - midpoints[0].X) / targetStep));
+			float segmentStart = midpoints[0].X;
+			float stepWidth = (midpoints[1].X - midpoints[0].X) / (float)(stepCount - 1);
+			for (int l = 0; l < stepCount - 1; l++)
 			{
-				list.Add(num5 + (float)l * num6);
+				grid.Add(segmentStart + (float)l * stepWidth);
 			}
-			for (int i2 = 1; i2 < num2 - 1; i2++)
+			for (int i2 = 1; i2 < sampleCount - 1; i2++)
 			{
-				if (Compare.Floats(array3[i2], 0f) == 0)
+				if (Compare.Floats(sampleSlopes[i2], 0f) == 0)
 				{
-					num3 = array2[i2 + 1].X - array2[i2].X;
+					targetStep = midpoints[i2 + 1].X - midpoints[i2].X;
 				}
 				else
 				{
-					num3 = num / array3[i2];
+					targetStep = variation / sampleSlopes[i2];
 				}
-				num4 = 1 + (int)Math.Ceiling((double)((this.samples[i2].X - array2[i2].X) / num3));
-				num5 = array2[i2].X;
-				num6 = (this.samples[i2].X - array2[i2].X) / (float)(num4 - 1);
-				for (int m = 0; m < num4 - 1; m++)
+				stepCount = 1 + (int)Math.Ceiling((double)((this.samples[i2].X - midpoints[i2].X) / targetStep));
+				segmentStart = midpoints[i2].X;
+				stepWidth = (this.samples[i2].X - midpoints[i2].X) / (float)(stepCount - 1);
+				for (int m = 0; m < stepCount - 1; m++)
 				{
-					list.Add(num5 + (float)m * num6);
+					grid.Add(segmentStart + (float)m * stepWidth);
 				}
-				num4 = 1 + (int)Math.Ceiling((double)((array2[i2 + 1].X - this.samples[i2].X) / num3));
-				num5 = this.samples[i2].X;
-				num6 = (array2[i2 + 1].X - this.samples[i2].X) / (float)(num4 - 1);
-				for (int n = 0; n < num4 - 1; n++)
+				stepCount = 1 + (int)Math.Ceiling((double)((midpoints[i2 + 1].X - this.samples[i2].X) / targetStep));
+				segmentStart = this.samples[i2].X;
+				stepWidth = (midpoints[i2 + 1].X - this.samples[i2].X) / (float)(stepCount - 1);
+				for (int n = 0; n < stepCount - 1; n++)
 				{
-					list.Add(num5 + (float)n * num6);
+					grid.Add(segmentStart + (float)n * stepWidth);
 				}
 			}
-			if (Compare.Floats(array3[num2 - 1], 0f) == 0)
+			if (Compare.Floats(sampleSlopes[sampleCount - 1], 0f) == 0)
 			{
-				num3 = array2[num2].X - array2[num2 - 1].X;
+				targetStep = midpoints[sampleCount].X - midpoints[sampleCount - 1].X;
 			}
 			else
 			{
-				num3 = num / array3[num2 - 1];
+				targetStep = variation / sampleSlopes[sampleCount - 1];
 			}
-			num4 = 1 + (int)Math.Ceiling((double)((array2[num2].X - array2[num2 - 1].X) / num3));
-			num5 = array2[num2 - 1].X;
-			num6 = (array2[num2].X - array2[num2 - 1].X) / (float)(num4 - 1);
+			stepCount = 1 + (int)Math.Ceiling((double)((midpoints[sampleCount].X - midpoints[sampleCount - 1].X) / targetStep));
+			segmentStart = midpoints[sampleCount - 1].X;
+			stepWidth = (midpoints[sampleCount].X - midpoints[sampleCount - 1].X) / (float)(stepCount - 1);
 			// The final segment includes its end point so the last x is kept.
-			for (int num7 = 0; num7 < num4; num7++)
+			for (int stepIndex = 0; stepIndex < stepCount; stepIndex++)
 			{
-				list.Add(num5 + (float)num7 * num6);
+				grid.Add(segmentStart + (float)stepIndex * stepWidth);
 			}
-			int count = list.Count;
-			float[] array4 = (float[])ArrayFactory.Create(typeof(float), count);
-			float[] array5 = (float[])ArrayFactory.Create(typeof(float), count);
-			list.CopyTo(array4);
-			list.CopyTo(array5);
+			int count = grid.Count;
+			float[] gridX = (float[])ArrayFactory.Create(typeof(float), count);
+			float[] gridY = (float[])ArrayFactory.Create(typeof(float), count);
+			grid.CopyTo(gridX);
+			grid.CopyTo(gridY);
 			// Exact y values come from running the new x grid through every child, last to first.
-			for (int num8 = this.children.Count - 1; num8 >= 0; num8--)
+			for (int childIndex = this.children.Count - 1; childIndex >= 0; childIndex--)
 			{
-				SampledFunction sampledFunction = this.children[num8];
-				sampledFunction.Resample(array5, array5.Length, array5, SampledFunction.FLOAT_ACCURACY);
+				SampledFunction sampledFunction = this.children[childIndex];
+				sampledFunction.Resample(gridY, gridY.Length, gridY, SampledFunction.FLOAT_ACCURACY);
 			}
-			PointF[] array6 = new PointF[count];
-			for (int num9 = 0; num9 < count; num9++)
+			PointF[] newSamples = new PointF[count];
+			for (int pointIndex = 0; pointIndex < count; pointIndex++)
 			{
-				array6[num9].X = array4[num9];
-				array6[num9].Y = array5[num9];
+				newSamples[pointIndex].X = gridX[pointIndex];
+				newSamples[pointIndex].Y = gridY[pointIndex];
 			}
-			ArrayFactory.ReUse(array4);
-			ArrayFactory.ReUse(array5);
-			ArrayFactory.ReUse(array);
-			ArrayFactory.ReUse(array3);
-			this.CopyFrom(array6);
+			ArrayFactory.ReUse(gridX);
+			ArrayFactory.ReUse(gridY);
+			ArrayFactory.ReUse(slopes);
+			ArrayFactory.ReUse(sampleSlopes);
+			this.CopyFrom(newSamples);
 		}
 		protected override void Dispose(bool disposing)
 		{
