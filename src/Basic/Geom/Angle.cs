@@ -45,9 +45,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		}
 		public Angle(LineF line)
 		{
-			float num = line.X2 - line.X1;
-			float num2 = line.Y2 - line.Y1;
-			float radiansAngle = (float)Math.Atan2((double)num2, (double)num);
+			float deltaX = line.X2 - line.X1;
+			float deltaY = line.Y2 - line.Y1;
+			float radiansAngle = (float)Math.Atan2((double)deltaY, (double)deltaX);
 			this.degrees = Angle.BoundDegrees(Angle.RadiansToDegrees(radiansAngle));
 		}
 		/// <summary>
@@ -56,15 +56,15 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		/// </summary>
 		public Angle(LineF line1, LineF line2)
 		{
-			PointF pointF = Util2D.Subtract(line1.P2, line1.P1);
-			PointF pointF2 = Util2D.Subtract(line2.P2, line2.P1);
-			float num = pointF.X;
-			float num2 = pointF.Y;
-			float num3 = pointF2.X;
-			float num4 = pointF2.Y;
-			float num5 = num3 * num2 - num4 * num;
-			float num6 = num3 * num + num4 * num2;
-			float radiansAngle = (float)Math.Atan((double)(num5 / num6));
+			PointF direction1 = Util2D.Subtract(line1.P2, line1.P1);
+			PointF direction2 = Util2D.Subtract(line2.P2, line2.P1);
+			float deltaX1 = direction1.X;
+			float deltaY1 = direction1.Y;
+			float deltaX2 = direction2.X;
+			float deltaY2 = direction2.Y;
+			float cross = deltaX2 * deltaY1 - deltaY2 * deltaX1;
+			float dot = deltaX2 * deltaX1 + deltaY2 * deltaY1;
+			float radiansAngle = (float)Math.Atan((double)(cross / dot));
 			this.degrees = Angle.BoundDegrees(Angle.RadiansToDegrees(radiansAngle));
 			if (this.degrees > 180f)
 			{
@@ -90,9 +90,9 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		/// </summary>
 		public Angle(Point3F vector1, Point3F vector2)
 		{
-			Point3F point3F = Point3F.CrossProduct(vector1, vector2);
-			float num = vector1.X * vector2.X + vector1.Y * vector2.Y + vector1.Z * vector2.Z;
-			float radiansAngle = (float)Math.Atan((double)(point3F.Size / num));
+			Point3F crossProduct = Point3F.CrossProduct(vector1, vector2);
+			float dot = vector1.X * vector2.X + vector1.Y * vector2.Y + vector1.Z * vector2.Z;
+			float radiansAngle = (float)Math.Atan((double)(crossProduct.Size / dot));
 			this.degrees = Angle.BoundDegrees(Angle.RadiansToDegrees(radiansAngle));
 			if (this.degrees > 180f)
 			{
