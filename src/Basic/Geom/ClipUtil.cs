@@ -10,8 +10,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		}
 		public static void ClipRectangleToSize(ref Rectangle rect, Size size)
 		{
-			Rectangle rect2 = new Rectangle(0, 0, size.Width, size.Height);
-			rect.Intersect(rect2);
+			Rectangle sizeRect = new Rectangle(0, 0, size.Width, size.Height);
+			rect.Intersect(sizeRect);
 		}
 		/// <summary>
 		/// Clips the source rectangle to the source image and to the part that lands inside the
@@ -20,12 +20,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		public static void ClipRectangleAtPosition(Size srcSize, ref Rectangle srcRect, Size dstSize, ref Point dstPos)
 		{
 			Point location = srcRect.Location;
-			int num = dstPos.X - location.X;
-			int num2 = dstPos.Y - location.Y;
-			Rectangle rect = new Rectangle(0, 0, srcSize.Width, srcSize.Height);
-			Rectangle rect2 = new Rectangle(-num, -num2, dstSize.Width, dstSize.Height);
-			srcRect.Intersect(rect);
-			srcRect.Intersect(rect2);
+			int offsetX = dstPos.X - location.X;
+			int offsetY = dstPos.Y - location.Y;
+			Rectangle srcBounds = new Rectangle(0, 0, srcSize.Width, srcSize.Height);
+			Rectangle dstBounds = new Rectangle(-offsetX, -offsetY, dstSize.Width, dstSize.Height);
+			srcRect.Intersect(srcBounds);
+			srcRect.Intersect(dstBounds);
 			if (srcRect.Size.IsEmpty)
 			{
 				dstPos.X = 0;
@@ -47,61 +47,61 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		/// </summary>
 		private static void ClipInterpolationWindowToSize(Size srcSize, double srcStepX, double srcStepY, Size srcKernel, ref RectangleD srcWindow, ref Rectangle dstRect)
 		{
-			double num = (((double)srcKernel.Width - 1.0) * 0.5 - srcWindow.X) / srcStepX;
-			double num2 = (((double)srcKernel.Height - 1.0) * 0.5 - srcWindow.Y) / srcStepY;
-			double num3 = (srcWindow.X + srcWindow.Width - ((double)srcSize.Width - 0.5) + (double)srcKernel.Width * 0.5) / srcStepX;
-			double num4 = (srcWindow.Y + srcWindow.Height - ((double)srcSize.Height - 0.5) + (double)srcKernel.Height * 0.5) / srcStepY;
-			if (-0.0 < num)
+			double overflowLeft = (((double)srcKernel.Width - 1.0) * 0.5 - srcWindow.X) / srcStepX;
+			double overflowTop = (((double)srcKernel.Height - 1.0) * 0.5 - srcWindow.Y) / srcStepY;
+			double overflowRight = (srcWindow.X + srcWindow.Width - ((double)srcSize.Width - 0.5) + (double)srcKernel.Width * 0.5) / srcStepX;
+			double overflowBottom = (srcWindow.Y + srcWindow.Height - ((double)srcSize.Height - 0.5) + (double)srcKernel.Height * 0.5) / srcStepY;
+			if (-0.0 < overflowLeft)
 			{
 				// Whole destination pixels are removed, rounded up, so the kernel never reads
 				// before the first source pixel.
-				int num5 = (int)num + 1;
-				double num6 = (double)num5 * srcStepX;
-				double num7 = srcWindow.Width - num6;
-				if (0.0 > num7)
+				int cutLeft = (int)overflowLeft + 1;
+				double shiftX = (double)cutLeft * srcStepX;
+				double trimmedWidth = srcWindow.Width - shiftX;
+				if (0.0 > trimmedWidth)
 				{
-					num7 = 0.0;
+					trimmedWidth = 0.0;
 				}
-				srcWindow.X += num6;
-				srcWindow.Width = num7;
-				dstRect.X += num5;
-				dstRect.Width -= num5;
+				srcWindow.X += shiftX;
+				srcWindow.Width = trimmedWidth;
+				dstRect.X += cutLeft;
+				dstRect.Width -= cutLeft;
 			}
-			if (-0.0 < num2)
+			if (-0.0 < overflowTop)
 			{
-				int num8 = (int)num2 + 1;
-				double num9 = (double)num8 * srcStepY;
-				double num10 = srcWindow.Height - num9;
-				if (0.0 > num10)
+				int cutTop = (int)overflowTop + 1;
+				double shiftY = (double)cutTop * srcStepY;
+				double trimmedHeight = srcWindow.Height - shiftY;
+				if (0.0 > trimmedHeight)
 				{
-					num10 = 0.0;
+					trimmedHeight = 0.0;
 				}
-				srcWindow.Y += num9;
-				srcWindow.Height = num10;
-				dstRect.Y += num8;
-				dstRect.Height -= num8;
+				srcWindow.Y += shiftY;
+				srcWindow.Height = trimmedHeight;
+				dstRect.Y += cutTop;
+				dstRect.Height -= cutTop;
 			}
-			if (-0.0 < num3)
+			if (-0.0 < overflowRight)
 			{
-				int num11 = (int)num3 + 1;
-				double num12 = srcWindow.Width - (double)num11 * srcStepX;
-				if (0.0 > num12)
+				int cutRight = (int)overflowRight + 1;
+				double trimmedWidth = srcWindow.Width - (double)cutRight * srcStepX;
+				if (0.0 > trimmedWidth)
 				{
-					num12 = 0.0;
+					trimmedWidth = 0.0;
 				}
-				srcWindow.Width = num12;
-				dstRect.Width -= num11;
+				srcWindow.Width = trimmedWidth;
+				dstRect.Width -= cutRight;
 			}
-			if (-0.0 < num4)
+			if (-0.0 < overflowBottom)
 			{
-				int num13 = (int)num4 + 1;
-				double num14 = srcWindow.Height - (double)num13 * srcStepY;
-				if (0.0 > num14)
+				int cutBottom = (int)overflowBottom + 1;
+				double trimmedHeight = srcWindow.Height - (double)cutBottom * srcStepY;
+				if (0.0 > trimmedHeight)
 				{
-					num14 = 0.0;
+					trimmedHeight = 0.0;
 				}
-				srcWindow.Height = num14;
-				dstRect.Height -= num13;
+				srcWindow.Height = trimmedHeight;
+				dstRect.Height -= cutBottom;
 			}
 			if (srcWindow.Width < 0.0)
 			{
@@ -134,18 +134,18 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 				return;
 			}
 			clippedSrcWindow = new RectangleD(srcWindow);
-			double num = (double)srcWindow.Width / (double)dstRect.Width;
-			double num2 = (double)srcWindow.Height / (double)dstRect.Height;
+			double scaleX = (double)srcWindow.Width / (double)dstRect.Width;
+			double scaleY = (double)srcWindow.Height / (double)dstRect.Height;
 			// Only a partial clip shifts the window; a full-size result leaves it as given.
 			if (ClipUtil.IsClippedPartial(clippedDstRect, dstRect.Size))
 			{
-				clippedSrcWindow.X += (double)(clippedDstRect.X - dstRect.X) * num;
-				clippedSrcWindow.Y += (double)(clippedDstRect.Y - dstRect.Y) * num2;
-				clippedSrcWindow.Width -= (double)(dstRect.Width - clippedDstRect.Width) * num;
-				clippedSrcWindow.Height -= (double)(dstRect.Height - clippedDstRect.Height) * num2;
+				clippedSrcWindow.X += (double)(clippedDstRect.X - dstRect.X) * scaleX;
+				clippedSrcWindow.Y += (double)(clippedDstRect.Y - dstRect.Y) * scaleY;
+				clippedSrcWindow.Width -= (double)(dstRect.Width - clippedDstRect.Width) * scaleX;
+				clippedSrcWindow.Height -= (double)(dstRect.Height - clippedDstRect.Height) * scaleY;
 			}
-			Size srcKernel2 = new Size(srcKernel.Width - 1, srcKernel.Height - 1);
-			ClipUtil.ClipInterpolationWindowToSize(srcSize, num, num2, srcKernel2, ref clippedSrcWindow, ref clippedDstRect);
+			Size reducedKernel = new Size(srcKernel.Width - 1, srcKernel.Height - 1);
+			ClipUtil.ClipInterpolationWindowToSize(srcSize, scaleX, scaleY, reducedKernel, ref clippedSrcWindow, ref clippedDstRect);
 		}
 		/// <summary>
 		/// Moves rect inside boundingRect; a rect too large on an axis, or left of or above the
@@ -165,10 +165,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 				}
 				else
 				{
-					float num = rect.X + rect.Width - (boundingRect.X + boundingRect.Width);
-					if (num > 0f)
+					float overhangX = rect.X + rect.Width - (boundingRect.X + boundingRect.Width);
+					if (overhangX > 0f)
 					{
-						rect.X -= num;
+						rect.X -= overhangX;
 					}
 				}
 			}
@@ -182,10 +182,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 				rect.Y = 0f;
 				return;
 			}
-			float num2 = rect.Y + rect.Height - (boundingRect.Y + boundingRect.Height);
-			if (num2 > 0f)
+			float overhangY = rect.Y + rect.Height - (boundingRect.Y + boundingRect.Height);
+			if (overhangY > 0f)
 			{
-				rect.Y -= num2;
+				rect.Y -= overhangY;
 			}
 		}
 	}
