@@ -132,34 +132,34 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		{
 			get
 			{
-				float num = this.X2 - this.X1;
-				float num2 = this.Y2 - this.Y1;
-				float num3 = this.Z2 - this.Z1;
-				return (float)Math.Sqrt((double)(num * num + num2 * num2 + num3 * num3));
+				float deltaX = this.X2 - this.X1;
+				float deltaY = this.Y2 - this.Y1;
+				float deltaZ = this.Z2 - this.Z1;
+				return (float)Math.Sqrt((double)(deltaX * deltaX + deltaY * deltaY + deltaZ * deltaZ));
 			}
 			// Keeps the centre and direction and scales both ends about the centre. Example: a
 			// line from 0 to 2 set to size 4 runs from -1 to 3.
 			set
 			{
 				Point3F center = this.Center;
-				float num = this.X2 - this.X1;
-				float num2 = this.Y2 - this.Y1;
-				float num3 = this.Z2 - this.Z1;
+				float deltaX = this.X2 - this.X1;
+				float deltaY = this.Y2 - this.Y1;
+				float deltaZ = this.Z2 - this.Z1;
 				// A zero-length line has no direction, so it cannot be resized.
-				if (Compare.Equals(num, 0f) && Compare.Equals(num2, 0f) && Compare.Equals(num3, 0f))
+				if (Compare.Equals(deltaX, 0f) && Compare.Equals(deltaY, 0f) && Compare.Equals(deltaZ, 0f))
 				{
 					throw new InvalidOperationException("Cannot set the size.");
 				}
-				float num4 = value / (float)Math.Sqrt((double)(num * num + num2 * num2 + num3 * num3));
-				float num5 = num4 * num / 2f;
-				float num6 = num4 * num2 / 2f;
-				float num7 = num4 * num3 / 2f;
-				this.X1 = center.X - num5;
-				this.Y1 = center.Y - num6;
-				this.Z1 = center.Z - num7;
-				this.X2 = center.X + num5;
-				this.Y2 = center.Y + num6;
-				this.Z2 = center.Z + num7;
+				float scale = value / (float)Math.Sqrt((double)(deltaX * deltaX + deltaY * deltaY + deltaZ * deltaZ));
+				float halfX = scale * deltaX / 2f;
+				float halfY = scale * deltaY / 2f;
+				float halfZ = scale * deltaZ / 2f;
+				this.X1 = center.X - halfX;
+				this.Y1 = center.Y - halfY;
+				this.Z1 = center.Z - halfZ;
+				this.X2 = center.X + halfX;
+				this.Y2 = center.Y + halfY;
+				this.Z2 = center.Z + halfZ;
 			}
 		}
 		public Point3F Center
