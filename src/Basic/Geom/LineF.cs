@@ -104,27 +104,27 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		{
 			get
 			{
-				float num = this.X2 - this.X1;
-				float num2 = this.Y2 - this.Y1;
-				return (float)Math.Sqrt((double)(num * num + num2 * num2));
+				float deltaX = this.X2 - this.X1;
+				float deltaY = this.Y2 - this.Y1;
+				return (float)Math.Sqrt((double)(deltaX * deltaX + deltaY * deltaY));
 			}
 			// Same as the 3D form: rescaled about the centre, zero length throws.
 			set
 			{
 				PointF center = this.Center;
-				float num = this.X2 - this.X1;
-				float num2 = this.Y2 - this.Y1;
-				if (Compare.Equals(num, 0f) && Compare.Equals(num2, 0f))
+				float deltaX = this.X2 - this.X1;
+				float deltaY = this.Y2 - this.Y1;
+				if (Compare.Equals(deltaX, 0f) && Compare.Equals(deltaY, 0f))
 				{
 					throw new InvalidOperationException("Cannot set the size.");
 				}
-				float num3 = value / (float)Math.Sqrt((double)(num * num + num2 * num2));
-				float num4 = num3 * num / 2f;
-				float num5 = num3 * num2 / 2f;
-				this.X1 = center.X - num4;
-				this.Y1 = center.Y - num5;
-				this.X2 = center.X + num4;
-				this.Y2 = center.Y + num5;
+				float scale = value / (float)Math.Sqrt((double)(deltaX * deltaX + deltaY * deltaY));
+				float halfX = scale * deltaX / 2f;
+				float halfY = scale * deltaY / 2f;
+				this.X1 = center.X - halfX;
+				this.Y1 = center.Y - halfY;
+				this.X2 = center.X + halfX;
+				this.Y2 = center.Y + halfY;
 			}
 		}
 		public PointF Center
@@ -179,46 +179,46 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		/// </summary>
 		public float GetSquareDistance(PointF pt)
 		{
-			float num = this.X2 - this.X1;
-			float num2 = this.Y2 - this.Y1;
-			float num3 = pt.X - this.X1;
-			float num4 = pt.Y - this.Y1;
-			float num5 = num3 * num + num4 * num2;
-			float num6 = num5 * num5 / (num * num + num2 * num2);
-			return Math.Max(0f, num3 * num3 + num4 * num4 - num6);
+			float deltaX = this.X2 - this.X1;
+			float deltaY = this.Y2 - this.Y1;
+			float offsetX = pt.X - this.X1;
+			float offsetY = pt.Y - this.Y1;
+			float dot = offsetX * deltaX + offsetY * deltaY;
+			float projectionSquared = dot * dot / (deltaX * deltaX + deltaY * deltaY);
+			return Math.Max(0f, offsetX * offsetX + offsetY * offsetY - projectionSquared);
 		}
 		/// <summary>
 		/// Before P1 the distance is measured to P1, past P2 to P2; otherwise to the line.
 		/// </summary>
 		public float GetSquareDistanceSegment(PointF pt)
 		{
-			float num = this.X2 - this.X1;
-			float num2 = this.Y2 - this.Y1;
-			float num3 = pt.X - this.X1;
-			float num4 = pt.Y - this.Y1;
-			float num5 = num3 * num + num4 * num2;
-			float num6;
-			if (num5 <= 0.0)
+			float deltaX = this.X2 - this.X1;
+			float deltaY = this.Y2 - this.Y1;
+			float offsetX = pt.X - this.X1;
+			float offsetY = pt.Y - this.Y1;
+			float dot = offsetX * deltaX + offsetY * deltaY;
+			float projectionSquared;
+			if (dot <= 0.0)
 			{
-				num6 = 0f;
+				projectionSquared = 0f;
 			}
 			else
 			{
 				// The vector is turned to point from pt toward P2, so the second test detects
 				// points past P2.
-				num3 = num - num3;
-				num4 = num2 - num4;
-				num5 = num3 * num + num4 * num2;
-				if (num5 <= 0f)
+				offsetX = deltaX - offsetX;
+				offsetY = deltaY - offsetY;
+				dot = offsetX * deltaX + offsetY * deltaY;
+				if (dot <= 0f)
 				{
-					num6 = 0f;
+					projectionSquared = 0f;
 				}
 				else
 				{
-					num6 = num5 * num5 / (num * num + num2 * num2);
+					projectionSquared = dot * dot / (deltaX * deltaX + deltaY * deltaY);
 				}
 			}
-			return Math.Max(0f, num3 * num3 + num4 * num4 - num6);
+			return Math.Max(0f, offsetX * offsetX + offsetY * offsetY - projectionSquared);
 		}
 		/// <summary>
 		/// Segments cross when each has the other's ends on opposite sides or touching; a result of
@@ -234,26 +234,26 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Geom
 		/// </summary>
 		public int RelativeCCW(PointF p)
 		{
-			float num = this.X2 - this.X1;
-			float num2 = this.Y2 - this.Y1;
+			float deltaX = this.X2 - this.X1;
+			float deltaY = this.Y2 - this.Y1;
 			p.X -= this.X1;
 			p.Y -= this.Y1;
-			float num3 = p.X * num2 - p.Y * num;
-			if (Compare.Equals(num3, 0f))
+			float ccw = p.X * deltaY - p.Y * deltaX;
+			if (Compare.Equals(ccw, 0f))
 			{
-				num3 = p.X * num + p.Y * num2;
-				if (num3 > 0.0)
+				ccw = p.X * deltaX + p.Y * deltaY;
+				if (ccw > 0.0)
 				{
-					p.X -= num;
-					p.Y -= num2;
-					num3 = p.X * num + p.Y * num2;
-					if (num3 < 0f)
+					p.X -= deltaX;
+					p.Y -= deltaY;
+					ccw = p.X * deltaX + p.Y * deltaY;
+					if (ccw < 0f)
 					{
-						num3 = 0f;
+						ccw = 0f;
 					}
 				}
 			}
-			return (num3 < 0.0) ? -1 : ((num3 > 0.0) ? 1 : 0);
+			return (ccw < 0.0) ? -1 : ((ccw > 0.0) ? 1 : 0);
 		}
 		public override string ToString()
 		{
