@@ -294,11 +294,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
 
                 // Shutter sampling uses one point per 5 device pixels of radius, with at least 32
                 // points. A radius of 400 gives 80 points.
-                int num = (int)(bounds / 5);
-                if (num < 32)
-                    num = 32;
+                int sampleCount = (int)(bounds / 5);
+                if (sampleCount < 32)
+                    sampleCount = 32;
 
-                PointF[] points = GraphicSampler.SampleCircle(upLeft, botRight, num);
+                PointF[] points = GraphicSampler.SampleCircle(upLeft, botRight, sampleCount);
                 var path = new GraphicsPath();
                 path.AddLines(points);
 
@@ -364,11 +364,11 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Render
 
                 // The ellipse uses one sample per 10 pixels of the longer of its two axis
                 // segments, with at least 32 samples.
-                int num = (int)(bounds / 10);
-                if (num < 32)
-                    num = 32;
+                int sampleCount = (int)(bounds / 10);
+                if (sampleCount < 32)
+                    sampleCount = 32;
 
-                PointF[] points = GraphicSampler.SampleEllipse(p1, p2, p3, p4, num);
+                PointF[] points = GraphicSampler.SampleEllipse(p1, p2, p3, p4, sampleCount);
                 var path = new GraphicsPath();
                 path.AddLines(points);
 
