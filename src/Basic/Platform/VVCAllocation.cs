@@ -16,7 +16,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
 		public static nint New(int size)
 		{
 			VVCAllocation vVCAllocation = new VVCAllocation(size);
-			int num;
+			int uid;
 			lock (allocations)
 			{
 				allocationCounter++;
@@ -27,12 +27,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Platform
 					allocationCounter++;
 				}
 
-				num = allocationCounter;
+				uid = allocationCounter;
 				// Hashtable.Add throws on a duplicate key, which can only happen after the counter
 				// wraps through every int while old handles are still held.
-				allocations.Add(num, vVCAllocation);
+				allocations.Add(uid, vVCAllocation);
 			}
-			return new IntPtr(num);
+			return new IntPtr(uid);
 		}
 
 		public static nint Lock(IntPtr uid, out bool reallocated)
