@@ -69,36 +69,28 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms
 
         public static Object Invoke(Delegate method, Object[] args)
         {
-            // Calls are serialized; invoking this from the creation thread itself runs the
-            // delegate directly.
-            if (!InvokeRequired)
+            // Calls from other threads are serialized; on the creation thread itself the
+            // delegate runs directly, without the lock.
+            if (InvokeRequired)
             {
-                return method.DynamicInvoke(args);
-            }
-            lock (typeof(ControlFactory))
-            {
-                if (InvokeRequired)
+                lock (typeof(ControlFactory))
                 {
                     return CreationForm.Invoke(method, args);
                 }
-                return method.DynamicInvoke(args);
             }
+            return method.DynamicInvoke(args);
         }
 
         public static Object Invoke(Delegate method)
         {
-            if (!InvokeRequired)
+            if (InvokeRequired)
             {
-                return method.DynamicInvoke(null);
-            }
-            lock (typeof(ControlFactory))
-            {
-                if (InvokeRequired)
+                lock (typeof(ControlFactory))
                 {
                     return CreationForm.Invoke(method);
                 }
-                return method.DynamicInvoke(null);
             }
+            return method.DynamicInvoke(null);
         }
 
         public static Boolean InvokeRequired
