@@ -159,9 +159,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
         /// <returns>Closest x</returns>
         public float GetClosestXSample(float x)
         {
-            // samples[0] is read before size is checked. An empty function throws here, or returns
-            // stale data from a cleared array.
-            float value = samples[0].X, minimumDistance = Math.Abs(value - x);
+            // An empty function has no sample and returns NaN.
+            float value = this.size > 0 ? samples[0].X : float.NaN, minimumDistance = Math.Abs(value - x);
             for (int i = 0; i < this.size; ++i)
             {
                 PointF point = this.samples[i];
@@ -183,7 +182,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
         /// <returns>Closest y</returns>
         public float GetClosestYSample(float y)
         {
-            float value = samples[0].Y, minimumDistance = Math.Abs(value - y);
+            float value = this.size > 0 ? samples[0].Y : float.NaN, minimumDistance = Math.Abs(value - y);
             for (int i = 0; i < this.size; ++i)
             {
                 PointF point = this.samples[i];
@@ -253,6 +252,8 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
                 this.samples[i].X = (-oldMinX + this.samples[i].X) * normFactorX;
                 this.samples[i].Y = (-oldMinY + this.samples[i].Y) * normFactorY;
             }
+
+            this.NotifyChange();
         }
 
         public virtual IList<PointF> GetIntersections(float y)
@@ -1172,7 +1173,20 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Function
             if (obj is SampledFunction)
             {
                 SampledFunction other = (SampledFunction)obj;
-                return Compare.Equals(this.samples, other.samples);
+                if (this.size != other.size)
+                {
+                    return false;
+                }
+
+                for (int i = 0; i < this.size; ++i)
+                {
+                    if (!Compare.Equals(this.samples[i], other.samples[i]))
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
             }
 
             return false;
