@@ -72,5 +72,14 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 
 			Assert.Equal(200, under[0]);
 		}
+
+		[Fact]
+		public void LinearSpanLandsAtItsDestinationStart()
+		{
+			float[] dst = new float[4];
+			SpanInterpolator.Linear8Unsafe(new byte[] { 10, 20, 30 }, dst, 0, new short[] { 0, 1 }, new float[] { 0.5f, 0f }, 2, 4, 8);
+
+			Assert.Equal(new float[] { 0f, 0f, 15f, 20f }, dst);
+		}
 	}
 }

@@ -232,8 +232,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             int dstBegin, int dstEnd, int logDepth)
         {
             byte mask = (byte) ((1 << logDepth) - 1);
-            // The pointer loop runs on a count rather than on positions, so dstBegin is not
-            // advanced. Results are written from the start of dst, not from dstBegin.
+            // The pointer loop runs on a count rather than on positions, from dstBegin on.
             int length = dstEnd - dstBegin;
 
             // All four arrays are pinned for the whole loop so the garbage collector cannot move
@@ -246,7 +245,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Basic.Render
             {
                 float* sfp = sfPtr;
                 short* sop = soPtr;
-                float* dp = dstPtr;
+                float* dp = dstPtr + dstBegin;
 
                 byte* srcIndex = srcPtr + srcBegin;
                 for (int i = 0; i < length; i++)
