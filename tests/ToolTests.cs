@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic;
+using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Constants;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Forms;
 using Zentevik.EvvaVex.Private.Viewing.Display.Basic.Log;
 using Zentevik.EvvaVex.Private.Viewing.Display.Interact;
@@ -134,6 +135,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 
 			Assert.Equal(Color.Red.ToArgb(), page.GetPixel(100, 100).ToArgb());
 			Assert.Equal(Color.White.ToArgb(), page.GetPixel(5, 5).ToArgb());
+		}
+
+		[Fact]
+		public void RgbGrabOfAnEmptyControlIsTheBackgroundColor()
+		{
+			using (RegionGrabber grabber = new RegionGrabber(new Panel { Size = new Size(2, 1) }, true))
+			{
+				Assert.Equal(new byte[] { 255, 128, 0, 255, 128, 0 }, grabber.Grab(ImageType.Byte3RGBPi, 8, 96f, 96f, Color.FromArgb(255, 128, 0)).Pixels);
+				Assert.Equal(new byte[] { 255, 255, 128, 128, 0, 0 }, grabber.Grab(ImageType.Byte3RGBBi, 8, 96f, 96f, Color.FromArgb(255, 128, 0)).Pixels);
+			}
 		}
 
 		[Fact]

@@ -131,18 +131,21 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tool
                     samplesPerPixel = 3;
                     sampleMode = Constants.SampleMode.BandInterleaved;
                     pixels = ArrayFactory.Create(typeof(byte), size * 3);
-                    // Both three-band layouts fill each sample with an 8-bit gray of backColor,
-                    // not its separate RGB components.
-                    val = pixel.GetGray(8);
-                    ArrayFactory.Fill((byte[])pixels, (byte)val);
+                    // Whole planes: R, then G, then B.
+                    for (int i = 0; i < size * 3; ++i)
+                    {
+                        ((byte[])pixels)[i] = i < size ? backColor.R : i < 2 * size ? backColor.G : backColor.B;
+                    }
                     break;
                 case Constants.ImageType.Byte3RGBPi:
                     bitsPerElement = 8;
                     samplesPerPixel = 3;
                     sampleMode = Constants.SampleMode.PixelInterleaved;
                     pixels = ArrayFactory.Create(typeof(byte), size * 3);
-                    val = pixel.GetGray(8);
-                    ArrayFactory.Fill((byte[])pixels, (byte)val);
+                    for (int i = 0; i < size * 3; ++i)
+                    {
+                        ((byte[])pixels)[i] = i % 3 == 0 ? backColor.R : i % 3 == 1 ? backColor.G : backColor.B;
+                    }
                     break;
                 default:
                     throw new System.NotImplementedException();
