@@ -27,8 +27,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		protected internal object resource;
 
 		/// <summary>
-		/// Gives each instance its own stamp at construction; GetHashCode uses it, so two codecs
-		/// with equal resources still hash differently.
+		/// Gives each instance its own stamp at construction.
 		/// </summary>
 		private TimeStamp timeStamp;
 
@@ -229,8 +228,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		{
 			accumulatedOk = true;
 			operationOk = true;
-			// Taken once at construction and never changed, so the hash code stays stable for the
-			// life of the instance.
 			timeStamp = TimeStamp.Next;
 		}
 
@@ -472,15 +469,12 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		/// Provides a hashcode.
 		/// </summary>
 		/// <remarks>
-		/// Returns the hashcode of the {TimeStamp} assoicated with this.
+		/// Returns the hashcode of the resource, which Equals compares.
 		/// </remarks>
 		/// <returns>AbstractCodec.GetHashCode</returns>
 		public override int GetHashCode()
 		{
-			// Equals compares resources but the hash comes from the per-instance stamp, so equal
-			// codecs usually hash differently; keep this in mind before using codecs as dictionary
-			// keys.
-			return timeStamp.GetHashCode();
+			return resource == null ? 0 : resource.GetHashCode();
 		}
 
 		/// <summary>
