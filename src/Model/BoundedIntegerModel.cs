@@ -25,6 +25,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 					}
 					lower = value;
 					if (val < value) {
+						extent = Math.Min(upper-lower, extent);
 						base.Value = lower;
 					} else  {
 						// Shrinks the extent so value+extent stays within upper.
@@ -46,6 +47,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model {
 					}
 					upper = value;
 					if (value < val) {
+						extent = 0;
 						base.Value = value;
 					} else {
 						extent = Math.Min(upper-val, extent); // adopt
