@@ -483,7 +483,7 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
 
         /// <summary>
         /// Each non-null submodel is copied through DeepClone so that the new model shares no state
-        /// with the template. ModalityLut is not copied here, although DeepClone does copy it.
+        /// with the template.
         /// </summary>
         public PresentationModel(IPresentationModel template)
         {
@@ -520,6 +520,10 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Model
             if (template.Scene != null)
             {
                 Scene = (ISceneModel)template.Scene.DeepClone();
+            }
+            if (template.ModalityLut != null)
+            {
+                ModalityLut = (IModalityLutModel)template.ModalityLut.DeepClone();
             }
         }
 
