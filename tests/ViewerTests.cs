@@ -12,6 +12,7 @@ using Zentevik.EvvaVex.Private.Viewing.Display.Model;
 using Zentevik.EvvaVex.Private.Viewing.Display.Model.Interfaces;
 using Zentevik.EvvaVex.Private.Viewing.Display.Pixmap;
 using Zentevik.EvvaVex.Private.Viewing.Display.Render;
+using Zentevik.EvvaVex.Private.Viewing.Display.Tool;
 using Zentevik.EvvaVex.Private.Viewing.Display.View;
 
 namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
@@ -192,6 +193,16 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Tests
 			Area.GetPresentationModel(null).Lut.Invert = true;
 
 			Assert.Equal(Color.FromArgb(155, 155, 155).ToArgb(), At(150, 150).ToArgb());
+		}
+
+		[Fact]
+		public void ColourTestImageShowsItsLastRow()
+		{
+			viewer.Init(TestImageFactory.Create(TestImageFactory.RGB24_7X9));
+
+			// Nine rows fill the view's height; the bottom right pixel is green.
+			Color corner = At(246, 280);
+			Assert.True(corner.G > 200 && corner.R == 0, corner.ToString());
 		}
 
 		[Fact]
