@@ -27,11 +27,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		protected internal object resource;
 
 		/// <summary>
-		/// Gives each instance its own stamp at construction.
-		/// </summary>
-		private TimeStamp timeStamp;
-
-		/// <summary>
 		/// Accumulated status: once false it stays false until Ok is set again or RestoreOk brings
 		/// back a saved true.
 		/// </summary>
@@ -228,7 +223,6 @@ namespace Zentevik.EvvaVex.Private.Viewing.Display.Codec
 		{
 			accumulatedOk = true;
 			operationOk = true;
-			timeStamp = TimeStamp.Next;
 		}
 
 		/// <summary>
